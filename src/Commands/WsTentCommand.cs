@@ -1,0 +1,156 @@
+/*
+ * Routes the ws_tent console subcommands: give puts one kit item in the inventory, and pack, claim
+ * and upgrade go out through TentRPC. Clear calls TentPacker, build hands off to RunBuild, and any
+ * other word or no word deploys through TentPlacer. RunBuild turns its second argument into an
+ * operation string for TentRPC.OpOwn and passes an optional third argument as the kind for decor
+ * operations. A decor request is checked locally against the tent level's cap before it is sent.
+ */
+using Jotunn.Entities;
+using UnityEngine;
+using WanderersShelter.Systems;
+
+namespace WanderersShelter.Commands
+{
+    internal class WsTentCommand : ConsoleCommand
+    {
+        public override string Name => "ws_tent";
+
+        public override string Help =>
+            "Wanderer's Shelter: ws_tent give | deploy | pack | claim | clear | build <workbench|forge|blackforge|storage|bed|cook|cauldron|decor|wbup|forgeup|storup|bedup|bfup|caldup> [kind] | unbuild <decor|cook|cauldron|bed|stor> [kind] | upgrade";
+
+        public override bool IsCheat => true;
+
+        public override void Run(string[] args)
+        {
+            Player player = Player.m_localPlayer;
+            if (player == null) { Jotunn.Logger.LogWarning("[WS] ws_tent: no local player."); return; }
+
+            // With no arguments the subcommand defaults to "deploy". That word has no case of its
+            // own and reaches TentPlacer.Place through default, as does any unrecognised word.
+            string sub = args.Length > 0 ? args[0].ToLowerInvariant() : "deploy";
+            switch (sub)
+            {
+                case "give":
+                    GameObject kit = ObjectDB.instance.GetItemPrefab("WS_TentKit");
+                    // The kit is looked up in ObjectDB by prefab name. If either the prefab or the
+                    // inventory is missing, only a warning is logged.
+                    if (kit != null && player.GetInventory() != null)
+                    {
+                        player.GetInventory().AddItem(kit, 1);
+                        Jotunn.Logger.LogInfo("[WS] ws_tent give: kit added.");
+                    }
+                    else
+                        Jotunn.Logger.LogWarning("[WS] ws_tent give: kit prefab or inventory missing.");
+                    break;
+                case "pack":
+                    TentRPC.OpOwn(player, "pack", "");
+                    break;
+                case "claim":
+                    TentRPC.OpClaimSend(player);
+                    break;
+                case "clear":
+                    TentPacker.ClearAll(player);
+                    break;
+                case "build":
+                    RunBuild(player, args);
+                    break;
+                case "upgrade":
+                    TentRPC.OpOwn(player, "up_camp", "");
+                    break;
+                default:
+                    TentPlacer.Place(player);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Expects args[0] to be "build" and args[1] to name the target. Each station, upgrade and
+        /// removal maps to one fixed operation string with an empty argument.
+        /// </summary>
+        private static void RunBuild(Player player, string[] args)
+        {
+            // A bare "ws_tent build" logs a short usage line and sends nothing.
+            if (args.Length < 2)
+            {
+                Jotunn.Logger.LogInfo("[WS] ws_tent build: workbench | storage | bed | decor <kind>.");
+                return;
+            }
+            string what = args[1].ToLowerInvariant();
+            switch (what)
+            {
+                case "workbench":
+                    TentRPC.OpOwn(player, "build_workbench", "");
+                    break;
+                case "storage":
+                    TentRPC.OpOwn(player, "build_storage", "");
+                    break;
+                case "forge":
+                    TentRPC.OpOwn(player, "build_forge", "");
+                    break;
+                case "bed":
+                    TentRPC.OpOwn(player, "build_bed", "");
+                    break;
+                case "cook":
+                    TentRPC.OpOwn(player, "build_cook", "");
+                    break;
+                case "cauldron":
+                    TentRPC.OpOwn(player, "build_cauldron", "");
+                    break;
+                case "blackforge":
+                    TentRPC.OpOwn(player, "build_blackforge", "");
+                    break;
+                case "wbup":
+                    TentRPC.OpOwn(player, "up_wb", "");
+                    break;
+                case "bfup":
+                    TentRPC.OpOwn(player, "up_blackforge", "");
+                    break;
+                case "caldup":
+                    TentRPC.OpOwn(player, "up_cauldron", "");
+                    break;
+                case "forgeup":
+                    TentRPC.OpOwn(player, "up_forge", "");
+                    break;
+                case "storup":
+                    TentRPC.OpOwn(player, "up_stor", "");
+                    break;
+                case "bedup":
+                    TentRPC.OpOwn(player, "up_bed", "");
+                    break;
+                case "decor":
+                    // The kind is optional; without a third argument an empty string is passed on
+                    // as the operation's argument.
+                    string kind = args.Length > 2 ? args[2].ToLowerInvariant() : "";
+                    TentRegistry.Rebuild();
+                    TentRecord mine;
+                    // Decor cap = camp-level limit; upgrade grants more slots.
+                    if (TentRegistry.TryGet(player.GetPlayerID(), out mine) && mine != null
+                        && mine.DecorCount >= TentLevelSystem.DecorCap(mine.TentLevel))
+                    {
+                        player.Message(MessageHud.MessageType.Center, "$msg_ws_level_max");
+                        Jotunn.Logger.LogInfo(
+                            $"[WS] Decor denied: cap {mine.DecorCount}/{TentLevelSystem.DecorCap(mine.TentLevel)} at tent level {mine.TentLevel}. Upgrade first.");
+                        break;
+                    }
+                    TentRPC.OpOwn(player, "build_decor", kind);
+                    break;
+                // This case is reached as "ws_tent build unbuild <kind>" and forwards the optional
+                // kind, empty if omitted, to the unbuild_decor operation.
+                case "unbuild":
+                    string unkind = args.Length > 2 ? args[2].ToLowerInvariant() : "";
+                    TentRPC.OpOwn(player, "unbuild_decor", unkind);
+                    break;
+
+                // Station removals take no kind and are written as single words after build, such
+                // as "ws_tent build unbuildbed".
+                case "unbuildcook":  TentRPC.OpOwn(player, "unbuild_cook", ""); break;
+                case "unbuildcauldron": TentRPC.OpOwn(player, "unbuild_cauldron", ""); break;
+                case "unbuildbed":  TentRPC.OpOwn(player, "unbuild_bed", ""); break;
+                case "unbuildstor": TentRPC.OpOwn(player, "unbuild_stor", ""); break;
+                default:
+                    Jotunn.Logger.LogWarning($"[WS] ws_tent build: unknown '{what}'.");
+                    break;
+            }
+        }
+    }
+}
