@@ -54,6 +54,11 @@ namespace WanderersShelter.Commands
                 case "build":
                     RunBuild(player, args);
                     break;
+                case "unbuild":
+                    RunBuild(player, args.Length > 1 && args[1].ToLowerInvariant() == "decor"
+                        ? new[] { "build", "unbuild", args.Length > 2 ? args[2] : "" }
+                        : new[] { "build", "unbuild" + (args.Length > 1 ? args[1] : "") });
+                    break;
                 case "upgrade":
                     TentRPC.OpOwn(player, "up_camp", "");
                     break;

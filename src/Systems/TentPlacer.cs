@@ -125,6 +125,7 @@ namespace WanderersShelter.Systems
                     Quaternion placeYaw = yaw * Quaternion.Euler(0f, 180f, 0f);
                     if (PlaceOne(tent, origin, placeYaw, player, record) != null)
                         placed = 1;
+                    if (Plugin.EnableFloor.Value) TentGround.AddFloors(origin, placeYaw, player, record);
 
                     // Each module is offset from the anchor in the door-facing frame placeYaw, not
                     // in the raw player yaw.

@@ -237,7 +237,9 @@ namespace UnityEngine
 
         private IEnumerable<GameObject> Tree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            // Activity is judged below the searched object, so a prefab kept under an inactive
+            // holder can be searched, as a prefab asset can.
+            if (!includeInactive && !activeSelf) yield break;
             yield return this;
             foreach (Transform ch in transform.m_children.ToList())
                 foreach (GameObject g in ch.gameObject.Tree(includeInactive)) yield return g;
