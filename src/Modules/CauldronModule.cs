@@ -106,7 +106,7 @@ namespace WanderersShelter.Modules
 
             if (rec.CookCount > 0)   // Exclusivity: spits and pot share one slot.
             {
-                ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_slot_busy_cook");
+                ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_slot_busy_cauldron");
                 Logger.LogInfo("[WS] Cauldron denied: spits stand in tent " + rec.TentId + ".");
                 return false;
             }

@@ -64,7 +64,7 @@ namespace WanderersShelter.Modules
 
             if (rec.CauldronLevel > 0)   // Exclusivity: pot and spits share one slot.
             {
-                ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_slot_busy_cauldron");
+                ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_slot_busy_cook");
                 Logger.LogInfo("[WS] Cook denied: cauldron stands in tent " + rec.TentId + ".");
                 return false;
             }

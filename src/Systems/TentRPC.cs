@@ -280,9 +280,9 @@ namespace WanderersShelter.Systems
                 case OpClaim: return null;
                 case OpAccSet: return !ValidAccArg(arg) ? "$msg_ws_rpc_denied" : null;
                 case OpUnbuildDecor: return (!DecorModule.Catalog.ContainsKey(arg) || rec.DecorKinds == null || !rec.DecorKinds.Contains(arg)) ? "$msg_ws_tent_nothing" : null;
-                case OpBuildCook: return rec.CookCount >= 2 ? "$msg_ws_cook_max" : (rec.CauldronLevel > 0 ? "$msg_ws_slot_busy_cauldron" : null);
+                case OpBuildCook: return rec.CookCount >= 2 ? "$msg_ws_cook_max" : (rec.CauldronLevel > 0 ? "$msg_ws_slot_busy_cook" : null);
                 case OpUnbuildCook: return rec.CookCount > 0 ? null : "$msg_ws_tent_nothing";
-                case OpBuildCauldron: return rec.CauldronLevel > 0 ? "$msg_ws_mod_exists" : (rec.CookCount > 0 ? "$msg_ws_slot_busy_cook" : null);
+                case OpBuildCauldron: return rec.CauldronLevel > 0 ? "$msg_ws_mod_exists" : (rec.CookCount > 0 ? "$msg_ws_slot_busy_cauldron" : null);
                 case OpUpgradeCauldron: return rec.CauldronLevel <= 0 ? "$msg_ws_need_cauldron" : (rec.CaldExt < 6 ? null : "$msg_ws_level_max");
                 case OpUnbuildCauldron: return rec.CauldronLevel > 0 ? null : "$msg_ws_tent_nothing";
                 case OpBuildBlackforge: return rec.BlackforgeLevel <= 0 ? null : "$msg_ws_mod_exists";
