@@ -56,8 +56,7 @@ namespace WanderersShelter.Tests
 
         public static void Add(string item, int n) => Me.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), n);
 
-        public static int Count(string item) => Me.GetInventory().GetAllItems()
-            .Where(i => i.m_dropPrefab != null && i.m_dropPrefab.name == item).Sum(i => i.m_stack);
+        public static int Count(string item) => ModuleSystem.CountAny(Me.GetInventory(), item);
 
         public static TentRecord Camp()
         {
