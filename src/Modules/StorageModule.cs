@@ -200,17 +200,18 @@ namespace WanderersShelter.Modules
             foreach (var item in oldInv.GetAllItems().ToArray())
             {
                 if (item == null || item.m_stack <= 0) continue;
-                // The stack size is saved before removal so it can be set back on the item if the
-                // new chest refuses it.
+                // The stack size is saved before removal, which empties the item, and set back on
+                // it before it is added to the new chest.
                 int moving = item.m_stack;
                 oldInv.RemoveItem(item, moving);
-                // At the first item the new chest refuses, that item goes back into the old chest.
-                // The new chest is then destroyed, the cost refunded, and false returned with the
-                // old chest kept.
+                item.m_stack = moving;
+                // At the first item the new chest refuses, that item and those moved before it go
+                // back into the old chest. The new chest is then destroyed, the cost refunded, and
+                // false returned with the old chest kept.
                 if (!newChest.GetInventory().AddItem(item))
                 {
-                    item.m_stack = moving;
                     oldInv.AddItem(item);              // nothing lost: put it back
+                    foreach (var moved in newChest.GetInventory().GetAllItems()) oldInv.AddItem(moved);
                     ZNetScene.instance.Destroy(newGo);
                     ModuleSystem.Refund(player, owned ? null : cost);
                     Jotunn.Logger.LogWarning("[WS] Storage upgrade: contents did not fit, aborted intact.");

@@ -1,6 +1,7 @@
 // The rules, branches and error paths the jobs rest on, as the plug-in's code has them.
 using WanderersShelter.Systems;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace WanderersShelter.Tests
 {
@@ -57,6 +58,28 @@ namespace WanderersShelter.Tests
             Assert.Equal(0, Host.Camp().BedLevel);
             Host.Run("ws_tent build bed");
             Assert.Equal(1, Host.Camp().BedLevel);
+        }
+
+        [Fact]
+        public void StorageUpgrade_CarriesTheContents_OrKeepsThemAllWhenTheyDoNotFit()
+        {
+            Host.Run("ws_tent deploy");
+            Host.Add("Wood", 500);
+            Host.Add("BronzeNails", 100);
+            Host.Run("ws_tent build storage");
+            Host.Run("ws_tent build storup");
+            Host.Run("ws_tent build storup");
+            Inventory Chest() => Object.FindObjectsOfType<Container>()
+                .Single(c => c.GetComponent<ZNetView>().GetZDO().GetString("ws_tent", "") == Host.Camp().TentId).GetInventory();
+            Chest().AddItem(ObjectDB.instance.GetItemPrefab("Stone"), 24 * 50);
+            Host.Run("ws_tent build storup");
+            Assert.Equal(4, Host.Camp().StorageLevel);
+            Assert.Equal(24 * 50, ModuleSystem.CountAny(Chest(), "Stone"));
+
+            Chest().AddItem(ObjectDB.instance.GetItemPrefab("Stone"), 8 * 50);
+            Assert.Contains(Text("$msg_ws_pack_unsafe"), Host.Run("ws_tent build storup"));
+            Assert.Equal(4, Host.Camp().StorageLevel);
+            Assert.Equal(32 * 50, ModuleSystem.CountAny(Chest(), "Stone"));
         }
 
         [Fact]
