@@ -414,10 +414,29 @@ namespace WanderersShelter.Systems
                 .Replace("~", "\\t").Replace("=", "\\e");
         }
 
-        /// <summary>Split on an unescaped delimiter ('\x' keeps the x).</summary>
+        /// <summary>Split on an unescaped delimiter ('\x' stays as it is, for Unesc).</summary>
         private static List<string> SplitEsc(string s, char sep)
         {
             List<string> outp = new List<string>();
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < s.Length; i++)
+            {
+                if (s[i] == '\\' && i + 1 < s.Length)
+                {
+                    sb.Append(s[i]).Append(s[i + 1]);
+                    i++;
+                    continue;
+                }
+                if (s[i] == sep) { outp.Add(sb.ToString()); sb.Length = 0; continue; }
+                sb.Append(s[i]);
+            }
+            outp.Add(sb.ToString());
+            return outp;
+        }
+
+        /// <summary>Undo Esc ('\x' keeps the x).</summary>
+        private static string Unesc(string s)
+        {
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < s.Length; i++)
             {
@@ -433,11 +452,9 @@ namespace WanderersShelter.Systems
                     i++;
                     continue;
                 }
-                if (s[i] == sep) { outp.Add(sb.ToString()); sb.Length = 0; continue; }
                 sb.Append(s[i]);
             }
-            outp.Add(sb.ToString());
-            return outp;
+            return sb.ToString();
         }
 
         /// <summary>One item inside a chest: id, quantity, quality, variant, durability.</summary>
@@ -498,7 +515,7 @@ namespace WanderersShelter.Systems
                     {
                         List<string> p = SplitEsc(raw, '|');
                         if (p.Count < 5) continue;
-                        ItemSpec sp = new ItemSpec { Name = p[0] };
+                        ItemSpec sp = new ItemSpec { Name = Unesc(p[0]) };
                         int.TryParse(p[1], out sp.Stack);
                         int.TryParse(p[2], out sp.Quality);
                         int.TryParse(p[3], out sp.Variant);
@@ -506,7 +523,7 @@ namespace WanderersShelter.Systems
                         for (int i = 5; i < p.Count; i++) // optional key=value fields (custom data)
                         {
                             int eq = p[i].IndexOf('=');
-                            if (eq > 0) sp.Custom[p[i].Substring(0, eq)] = p[i].Substring(eq + 1);
+                            if (eq > 0) sp.Custom[Unesc(p[i].Substring(0, eq))] = Unesc(p[i].Substring(eq + 1));
                         }
                         if (sp.Stack > 0) items.Add(sp);
                     }

@@ -70,6 +70,8 @@ namespace WanderersShelter.Tests
             Host.Run("ws_tent deploy");
             GiveAll(50);
             Host.Run("ws_tent build workbench");
+            Host.Run("ws_tent build storage");
+            Object.FindObjectOfType<Container>().GetInventory().AddItem("Stone", 3, 1, 0).m_customData["k=|"] = "a~b;c\\p";
             Host.Run("ws_tent upgrade");
             List<string> hud = Host.Run("ws_tent pack");
             Assert.Contains("Shelter packed. The kit is back in your pack.", hud);
@@ -81,6 +83,9 @@ namespace WanderersShelter.Tests
             TentRecord camp = Host.Camp();
             Assert.Equal(2, camp.TentLevel);
             Assert.Equal(1, camp.WorkbenchLevel);
+            ItemDrop.ItemData stone = Object.FindObjectOfType<Container>().GetInventory().GetAllItems().Single();
+            Assert.Equal(3, stone.m_stack);
+            Assert.Equal("a~b;c\\p", stone.m_customData["k=|"]);
             Assert.True(Host.Logged("Blueprint applied"));
         }
 
