@@ -2,11 +2,12 @@
  * Packs a player's placed shelter back into a kit item, and also offers bulk removal of a player's
  * pieces and takeover of a nearby shelter. PackEx runs in a fixed order: rebuild the registry,
  * find the record, drop dead pieces, check ownership, verify state, refuse if someone sleeps near
- * the bed, handle the bed spawn, and serialize contents. Then it captures blueprint, slot, access
- * flags and the ws_own string from the root, destroys every piece, clears the record and gives the
- * kit. Every refusal check runs before the destroy loop. With handoff set, the captured values are
- * returned in PackData instead of a kit being given. ClearAll and ClaimNearest both scan every
- * loaded network instance through TentState.TryRead.
+ * the bed, serialize contents, check that a local pack has room for the kit, and handle the bed
+ * spawn. Then it captures blueprint, slot, access flags and the ws_own string from the root,
+ * destroys every piece, clears the record and gives the kit. Every refusal check runs before the
+ * destroy loop. With handoff set, the captured values are returned in PackData instead of a kit
+ * being given. ClearAll and ClaimNearest both scan every loaded network instance through
+ * TentState.TryRead.
  */
 using System;
 using System.Collections.Generic;
@@ -107,18 +108,23 @@ namespace WanderersShelter.Systems
                 // hasBed stays false and no spawn is touched.
                 if (bed != null) { bedSpawn = bed.GetSpawnPoint(); hasBed = true; }
             }
-            if (hasBed)
-            {
-                if (handoff) { data.BedPos = bedSpawn; data.HasBed = true; }   // owner side wipes its own profile
-                else ClearSpawnIfLocal(bedSpawn);                               // pack is local: purge it right away
-            }
-
             // Serialize the kit BEFORE nuking: failure -> world intact, no destruction.
             string invData = "";
             // Contents are serialized before anything is destroyed, so an exception here returns
             // with all pieces still standing.
             try { invData = TentBlueprint.SaveInv(rec); }
             catch (Exception e) { data.FailKey = "$msg_ws_pack_unsafe"; ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_pack_unsafe"); Jotunn.Logger.LogWarning("[WS] Pack aborted: chest serialize failed for tent " + rec.TentId + ": " + e.Message); return false; }
+
+            // A local pack needs the kit prefab and a free slot for the kit before anything is
+            // touched.
+            if (!handoff && (ObjectDB.instance.GetItemPrefab("WS_TentKit") == null || player.GetInventory() == null || !player.GetInventory().HaveEmptySlot()))
+            { data.FailKey = "$msg_ws_pack_unsafe"; ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_pack_unsafe"); Jotunn.Logger.LogWarning("[WS] Pack aborted: no kit prefab or no free slot for the kit, tent " + rec.TentId + " left intact."); return false; }
+
+            if (hasBed)
+            {
+                if (handoff) { data.BedPos = bedSpawn; data.HasBed = true; }   // owner side wipes its own profile
+                else ClearSpawnIfLocal(bedSpawn);                               // pack is local: purge it right away
+            }
 
             // Everything succeeded: read BEFORE destroying the root (its fields die with it otherwise).
             int destroyed = 0;

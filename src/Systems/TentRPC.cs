@@ -169,6 +169,8 @@ namespace WanderersShelter.Systems
                 return false;
             }
             string deny = MirrorDeny(rec, op, arg);
+            // The server destroys the shelter before the kit comes back, so a pack needs a free slot first.
+            if (deny == null && op == OpPack && !player.GetInventory().HaveEmptySlot()) deny = "$msg_ws_pack_unsafe";
             if (deny != null)
             {
                 ModuleSystem.Say(player, MessageHud.MessageType.Center, deny);

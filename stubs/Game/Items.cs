@@ -59,6 +59,7 @@ public class Inventory
 
     public List<ItemDrop.ItemData> GetAllItems() => _items;
     public int NrOfItems() => _items.Count;
+    public bool HaveEmptySlot() => FindFree(out _);
 
     private bool Free(int x, int y) => !_items.Any(i => i.m_gridPos.x == x && i.m_gridPos.y == y);
 

@@ -93,6 +93,12 @@ namespace WanderersShelter.Tests
         public void Pack_ByThePackKey()
         {
             Host.Run("ws_tent deploy");
+            Host.Add("Stone", 32 * 50);
+            Input.Press(TentConfig.PackKey.Value.MainKey);
+            Assert.Contains(Localization.instance.Localize("$msg_ws_pack_unsafe"), Host.Frame());
+            Assert.True(TentRegistry.HasActive(Host.Me.GetPlayerID()));
+
+            Host.Me.GetInventory().GetAllItems().Clear();
             Input.Press(TentConfig.PackKey.Value.MainKey);
             Host.Frame();
             Assert.False(TentRegistry.HasActive(Host.Me.GetPlayerID()));
@@ -232,10 +238,14 @@ namespace WanderersShelter.Tests
         public void Rpc_ClientRequestIsAppliedByTheServerAndRepeatsAreRefused()
         {
             Host.Run("ws_tent deploy");
-            Host.Add("Wood", 10);
+            Host.Add("Stone", 32 * 50);
             ZNet.instance.m_isServer = false;
             ZRoutedRpc.instance = new ZRoutedRpc(2L, 1L);
             Host.Me.GetComponent<ZNetView>().GetZDO().SetOwner(2L);
+            Assert.Contains(Localization.instance.Localize("$msg_ws_pack_unsafe"), Host.Run("ws_tent pack"));
+            Assert.True(TentRegistry.HasActive(Host.Me.GetPlayerID()));
+            Host.Me.GetInventory().GetAllItems().Clear();
+            Host.Add("Wood", 10);
 
             Host.Run("ws_tent build cook");
             Assert.Equal(1, Host.Camp().CookCount);
