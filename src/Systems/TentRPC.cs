@@ -16,7 +16,8 @@ namespace WanderersShelter.Systems
     // verifies that the sender owns the claimed player, resolves the tent by tentId (never
     // by a player-supplied position), checks ownership, runs the op and always responds
     // with an ack (ok + optional localized message key, plus pack data for a pack).
-    // The client refunds and shows the message on a denial, a send error or a timeout.
+    // The client refunds and shows the message on a denial, a send error or a timeout; an ok
+    // that arrives after the timeout is still applied, and takes back what the timeout refunded.
     internal static class TentRPC
     {
         public const string RpcName = "TentOp";
@@ -355,6 +356,7 @@ namespace WanderersShelter.Systems
                 {
                     if (!Pending.TryGetValue(key, out PendingOp po)) continue;
                     Pending.Remove(key);
+                    TimedOut[key] = po; // a late ack is still applied
                     Player player = Player.m_localPlayer;
                     if (player != null)
                     {
@@ -485,8 +487,11 @@ namespace WanderersShelter.Systems
                 bool ok = package.ReadBool();
                 string msgKey = package.ReadString();
 
-                if (!Pending.TryGetValue(key, out PendingOp po)) return; // late/unknown ack
+                // A late ack, after the timeout refunded the op, is still applied.
+                bool late = !Pending.TryGetValue(key, out PendingOp po);
+                if (late && !TimedOut.TryGetValue(key, out po)) return; // unknown ack
                 Pending.Remove(key);
+                TimedOut.Remove(key);
 
                 Player player = Player.m_localPlayer;
                 if (po.Op == OpPack && ok)
@@ -521,12 +526,13 @@ namespace WanderersShelter.Systems
                 {
                     if (!ok)
                     {
-                        ModuleSystem.Refund(player, po.Cost);
+                        if (!late) ModuleSystem.Refund(player, po.Cost);
                         ModuleSystem.Say(player, MessageHud.MessageType.Center, string.IsNullOrEmpty(msgKey) ? "$msg_ws_rpc_denied" : msgKey);
                         Jotunn.Logger.LogInfo("[WS] RPC denied: " + po.Op + " key=" + key + ", refunded.");
                     }
                     else
                     {
+                        if (late) ModuleSystem.Consume(player, po.Cost); // the timeout refunded it
                         Jotunn.Logger.LogInfo("[WS] RPC ok: " + po.Op + " key=" + key + ".");
                         if (!string.IsNullOrEmpty(msgKey))
                             ModuleSystem.Say(player, MessageHud.MessageType.Center, msgKey);
@@ -600,6 +606,7 @@ namespace WanderersShelter.Systems
         }
 
         private static readonly Dictionary<string, PendingOp> Pending = new Dictionary<string, PendingOp>();
+        private static readonly Dictionary<string, PendingOp> TimedOut = new Dictionary<string, PendingOp>();
         private static readonly Dictionary<string, DateTime> Applied = new Dictionary<string, DateTime>();
         private static readonly Dictionary<long, DateTime> LastSend = new Dictionary<long, DateTime>();
         private static readonly TimeSpan SendLock = TimeSpan.FromSeconds(2);

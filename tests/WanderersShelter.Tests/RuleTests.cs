@@ -1,4 +1,7 @@
 // The rules, branches and error paths the jobs rest on, as the plug-in's code has them.
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
 using WanderersShelter.Systems;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -119,6 +122,30 @@ namespace WanderersShelter.Tests
             Host.Run("ws_tent build cauldron");
             Assert.Equal(1, Host.Camp().CauldronLevel);
             Assert.Contains(Text("$msg_ws_slot_busy_cook"), Host.Run("ws_tent build cook"));
+        }
+
+        [Fact]
+        public void Rpc_APackReplyAfterTheTimeout_StillGivesTheKit()
+        {
+            Player guest = Game.SpawnPlayer(2002L, Vector3.zero, local: false);
+            TentPlacer.Place(guest);
+            Player.m_localPlayer = guest;
+            ZNet.instance.m_isServer = false;
+            ZRoutedRpc.instance = new ZRoutedRpc(2L, 1L);
+            guest.GetComponent<ZNetView>().GetZDO().SetOwner(2L);
+            // The server is slow: the client's timeout passes while it applies the pack.
+            var pending = (IDictionary)typeof(TentRPC).GetField("Pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Action<string> lag = line =>
+            {
+                if (!line.Contains("RPC applied")) return;
+                foreach (object op in pending.Values) op.GetType().GetField("ExpireUtc").SetValue(op, DateTime.MinValue);
+                TentRPC.Tick();
+            };
+            Debug.Logged += lag;
+            try { Host.Run("ws_tent pack"); }
+            finally { Debug.Logged -= lag; }
+            Assert.True(Host.Logged("RPC timeout: pack"));
+            Assert.Equal(1, ModuleSystem.CountAny(guest.GetInventory(), "WS_TentKit"));
         }
 
         [Fact]
