@@ -210,8 +210,7 @@ internal static class TentRegistry
                         else if (DecorModule.Catalog.ContainsKey(low)) keys.Add(low);
                     }
                     // These two keys are kept out of the fallback kind list.
-                    keys.Remove("deer");
-                    keys.Remove("wolf");
+                    keys.RemoveAll(k => k == "deer" || k == "wolf");
                     kv.Value.DecorKinds = keys;
                     recount = true;
                 }
