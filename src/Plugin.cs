@@ -85,7 +85,7 @@ namespace WanderersShelter
             try { if (!TentConfig.PackKey.Value.IsDown()) return; } catch { return; }
             if (Console.IsVisible()) return;
             if (Chat.instance != null && Chat.instance.HasFocus()) return;
-            TentRPC.OpOwn(Player.m_localPlayer, "pack", "");
+            TentRPC.OpOwn(Player.m_localPlayer, TentRPC.OpPack, "");
         }
 
         /// <summary>Module messages in English and Ukrainian.</summary>

@@ -42,7 +42,7 @@ namespace WanderersShelter.Commands
                 if (p == null) continue;
                 ZNetView v = p.GetComponent<ZNetView>();
                 if (v == null || v.GetZDO() == null) continue;
-                string mod = v.GetZDO().GetString("ws_mod", "");
+                string mod = v.GetZDO().GetString(TentState.KeyModKind, "");
                 if (mod == "starter:fire") fire = p;
                 else if (mod == "bed") bed = p;
             }

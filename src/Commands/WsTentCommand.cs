@@ -7,6 +7,7 @@
  */
 using Jotunn.Entities;
 using UnityEngine;
+using WanderersShelter.Items;
 using WanderersShelter.Systems;
 
 namespace WanderersShelter.Commands
@@ -31,7 +32,7 @@ namespace WanderersShelter.Commands
             switch (sub)
             {
                 case "give":
-                    GameObject kit = ObjectDB.instance.GetItemPrefab("WS_TentKit");
+                    GameObject kit = ObjectDB.instance.GetItemPrefab(TentKit.ItemName);
                     // The kit is looked up in ObjectDB by prefab name. If either the prefab or the
                     // inventory is missing, only a warning is logged.
                     if (kit != null && player.GetInventory() != null)
@@ -43,7 +44,7 @@ namespace WanderersShelter.Commands
                         Jotunn.Logger.LogWarning("[WS] ws_tent give: kit prefab or inventory missing.");
                     break;
                 case "pack":
-                    TentRPC.OpOwn(player, "pack", "");
+                    TentRPC.OpOwn(player, TentRPC.OpPack, "");
                     break;
                 case "claim":
                     TentRPC.OpClaimSend(player);
@@ -60,7 +61,7 @@ namespace WanderersShelter.Commands
                         : new[] { "build", "unbuild" + (args.Length > 1 ? args[1] : "") });
                     break;
                 case "upgrade":
-                    TentRPC.OpOwn(player, "up_camp", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeCamp, "");
                     break;
                 default:
                     TentPlacer.Place(player);
@@ -84,43 +85,43 @@ namespace WanderersShelter.Commands
             switch (what)
             {
                 case "workbench":
-                    TentRPC.OpOwn(player, "build_workbench", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildWorkbench, "");
                     break;
                 case "storage":
-                    TentRPC.OpOwn(player, "build_storage", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildStorage, "");
                     break;
                 case "forge":
-                    TentRPC.OpOwn(player, "build_forge", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildForge, "");
                     break;
                 case "bed":
-                    TentRPC.OpOwn(player, "build_bed", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildBed, "");
                     break;
                 case "cook":
-                    TentRPC.OpOwn(player, "build_cook", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildCook, "");
                     break;
                 case "cauldron":
-                    TentRPC.OpOwn(player, "build_cauldron", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildCauldron, "");
                     break;
                 case "blackforge":
-                    TentRPC.OpOwn(player, "build_blackforge", "");
+                    TentRPC.OpOwn(player, TentRPC.OpBuildBlackforge, "");
                     break;
                 case "wbup":
-                    TentRPC.OpOwn(player, "up_wb", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeWb, "");
                     break;
                 case "bfup":
-                    TentRPC.OpOwn(player, "up_blackforge", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeBlackforge, "");
                     break;
                 case "caldup":
-                    TentRPC.OpOwn(player, "up_cauldron", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeCauldron, "");
                     break;
                 case "forgeup":
-                    TentRPC.OpOwn(player, "up_forge", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeForge, "");
                     break;
                 case "storup":
-                    TentRPC.OpOwn(player, "up_stor", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeStor, "");
                     break;
                 case "bedup":
-                    TentRPC.OpOwn(player, "up_bed", "");
+                    TentRPC.OpOwn(player, TentRPC.OpUpgradeBed, "");
                     break;
                 case "decor":
                     // The kind is optional; without a third argument an empty string is passed on
@@ -137,21 +138,21 @@ namespace WanderersShelter.Commands
                             $"[WS] Decor denied: cap {mine.DecorCount}/{TentLevelSystem.DecorCap(mine.TentLevel)} at tent level {mine.TentLevel}. Upgrade first.");
                         break;
                     }
-                    TentRPC.OpOwn(player, "build_decor", kind);
+                    TentRPC.OpOwn(player, TentRPC.OpBuildDecor, kind);
                     break;
                 // This case is reached as "ws_tent build unbuild <kind>" and forwards the optional
                 // kind, empty if omitted, to the unbuild_decor operation.
                 case "unbuild":
                     string unkind = args.Length > 2 ? args[2].ToLowerInvariant() : "";
-                    TentRPC.OpOwn(player, "unbuild_decor", unkind);
+                    TentRPC.OpOwn(player, TentRPC.OpUnbuildDecor, unkind);
                     break;
 
                 // Station removals take no kind and are written as single words after build, such
                 // as "ws_tent build unbuildbed".
-                case "unbuildcook":  TentRPC.OpOwn(player, "unbuild_cook", ""); break;
-                case "unbuildcauldron": TentRPC.OpOwn(player, "unbuild_cauldron", ""); break;
-                case "unbuildbed":  TentRPC.OpOwn(player, "unbuild_bed", ""); break;
-                case "unbuildstor": TentRPC.OpOwn(player, "unbuild_stor", ""); break;
+                case "unbuildcook":  TentRPC.OpOwn(player, TentRPC.OpUnbuildCook, ""); break;
+                case "unbuildcauldron": TentRPC.OpOwn(player, TentRPC.OpUnbuildCauldron, ""); break;
+                case "unbuildbed":  TentRPC.OpOwn(player, TentRPC.OpUnbuildBed, ""); break;
+                case "unbuildstor": TentRPC.OpOwn(player, TentRPC.OpUnbuildStor, ""); break;
                 default:
                     Jotunn.Logger.LogWarning($"[WS] ws_tent build: unknown '{what}'.");
                     break;

@@ -235,7 +235,7 @@ namespace WanderersShelter.Items
                         // The owner string from the stash is stored on the root ZDO under ws_own;
                         // if the record, root, view or ZDO is missing, the write is skipped
                         // without a message.
-                        if (savedZdo != null) savedZdo.Set("ws_own", owner);
+                        if (savedZdo != null) savedZdo.Set(TentState.KeyOwn, owner);
                     }
                 }
             }

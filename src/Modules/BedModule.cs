@@ -119,7 +119,7 @@ namespace WanderersShelter.Modules
                 return false;
             }
             tent.BedLevel = 1;
-            ModuleSystem.WriteRootModule(tent, "ws_mod_bed", 1);
+            ModuleSystem.WriteRootModule(tent, TentState.KeyModBed, 1);
             TentOwned.AddBedTier(tent, 1);
             Jotunn.Logger.LogInfo("[WS] Bed built in tent " + tent.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
@@ -182,7 +182,7 @@ namespace WanderersShelter.Modules
             // Example: at BedLevel 2 the ashwood_bed is placed at the tier 2+ offset, then the
             // level becomes 3 and 3 is written to ws_mod_bed and TentOwned.
             tent.BedLevel++;
-            ModuleSystem.WriteRootModule(tent, "ws_mod_bed", tent.BedLevel);
+            ModuleSystem.WriteRootModule(tent, TentState.KeyModBed, tent.BedLevel);
             TentOwned.AddBedTier(tent, tent.BedLevel);
             Jotunn.Logger.LogInfo("[WS] Bed upgraded to tier " + tent.BedLevel + " in tent "
                 + tent.TentId + " (sleep once to claim spawn).");
@@ -212,7 +212,7 @@ namespace WanderersShelter.Modules
                 tent.Pieces.Remove(old);
             }
             tent.BedLevel = 0;
-            ModuleSystem.WriteRootModule(tent, "ws_mod_bed", 0);
+            ModuleSystem.WriteRootModule(tent, TentState.KeyModBed, 0);
             // Tiers stay owned: removing an upgraded bed does not relock it.
             if (hadSpawn) TentPacker.ClearSpawnIfLocal(freed);
             Jotunn.Logger.LogInfo("[WS] Bed removed from tent " + tent.TentId + " (tiers kept owned).");

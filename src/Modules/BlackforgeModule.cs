@@ -155,7 +155,7 @@ namespace WanderersShelter.Modules
             // Level and root value are written only once the piece exists, which keeps the record
             // in step with what stands.
             rec.BlackforgeLevel = 1;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_blackforge", 1);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModBlackforge, 1);
             Logger.LogInfo("[WS] Blackforge built in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;
@@ -231,7 +231,7 @@ namespace WanderersShelter.Modules
             // Incremented only after placement, so a failed placement leaves the next upgrade on
             // the same index.
             rec.BlackforgeExt++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_blackforgeext", rec.BlackforgeExt);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModBlackforgeExt, rec.BlackforgeExt);
             Logger.LogInfo("[WS] Blackforge upgraded (" + rec.BlackforgeExt + "/" + MaxExt + ") in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;

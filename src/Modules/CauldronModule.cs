@@ -150,7 +150,7 @@ namespace WanderersShelter.Modules
             }
 
             rec.CauldronLevel = 1;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_cauldron", 1);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModCauldron, 1);
             // Marks the cauldron as paid, so a rebuild after Remove takes the owned path.
             TentOwned.SetCauldron(rec);
             // Owned-Ext-Restore: bereits gezahlte Pfannen-Erweiterungen
@@ -231,7 +231,7 @@ namespace WanderersShelter.Modules
             // Recorded as paid under the index just placed, before CaldExt moves on.
             TentOwned.AddCald(rec, rec.CaldExt);
             rec.CaldExt++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_caldext", rec.CaldExt);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModCaldExt, rec.CaldExt);
             Logger.LogInfo("[WS] Cauldron upgraded (" + rec.CaldExt + "/" + MaxExt + ") in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;
@@ -266,7 +266,7 @@ namespace WanderersShelter.Modules
                 ZNetView view = piece.GetComponent<ZNetView>();
                 // Pieces without a network view or ZDO carry no ws_mod tag and are left alone.
                 if (view == null || view.GetZDO() == null) { continue; }
-                string kind = view.GetZDO().GetString("ws_mod", "");
+                string kind = view.GetZDO().GetString(TentState.KeyModKind, "");
                 // && binds tighter than ||, so this matches the cauldron tag or a non-null tag
                 // starting with caldext; spit tags such as cook:0 do not match.
                 if (kind == ModKind || kind != null && kind.StartsWith("caldext"))
@@ -289,8 +289,8 @@ namespace WanderersShelter.Modules
             TentRoot tentRoot = TentRoot.FindFor(rec);
             // rootView is null when no tent root is found, and is passed on as it is.
             ZNetView rootView = tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null;
-            TentState.WriteModule(rootView, "ws_mod_cauldron", 0);
-            TentState.WriteModule(rootView, "ws_mod_caldext", 0);
+            TentState.WriteModule(rootView, TentState.KeyModCauldron, 0);
+            TentState.WriteModule(rootView, TentState.KeyModCaldExt, 0);
             // TentOwned.SetCauldron/AddCald intentionally NOT cleared -> the rebuild is free.
             Logger.LogInfo("[WS] Cauldron removed from tent " + rec.TentId + " (owned kept).");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_decor_removed");
@@ -340,7 +340,7 @@ namespace WanderersShelter.Modules
                 if (rec.CaldExt > 0)
                 {
                     TentRoot tentRoot = TentRoot.FindFor(rec);
-                    TentState.WriteModule(tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null, "ws_mod_caldext", rec.CaldExt);
+                    TentState.WriteModule(tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null, TentState.KeyModCaldExt, rec.CaldExt);
                 }
             }
             catch (Exception ex)

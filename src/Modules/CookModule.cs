@@ -110,7 +110,7 @@ namespace WanderersShelter.Modules
 
             // Count, root value and paid record change only after the piece exists.
             rec.CookCount++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_cook", rec.CookCount);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModCook, rec.CookCount);
             TentOwned.SetCookMax(rec, rec.CookCount);
             Logger.LogInfo("[WS] Spit built in tent " + rec.TentId + " (total " + rec.CookCount + ").");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
@@ -143,7 +143,7 @@ namespace WanderersShelter.Modules
             {
                 if (piece == null) { continue; }
                 ZNetView view = piece.GetComponent<ZNetView>();
-                if (view != null && view.GetZDO() != null && view.GetZDO().GetString("ws_mod", "") == want)
+                if (view != null && view.GetZDO() != null && view.GetZDO().GetString(TentState.KeyModKind, "") == want)
                 {
                     spit = piece;
                     break;
@@ -155,7 +155,7 @@ namespace WanderersShelter.Modules
             if (spit == null)
             {
                 rec.CookCount = idx;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_cook", rec.CookCount);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModCook, rec.CookCount);
                 return true;
             }
 
@@ -163,7 +163,7 @@ namespace WanderersShelter.Modules
             ZNetScene.instance.Destroy(spit);
             rec.Pieces.Remove(spit);
             rec.CookCount = idx;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_cook", rec.CookCount);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModCook, rec.CookCount);
             Logger.LogInfo("[WS] Spit removed from tent " + rec.TentId + " (total " + rec.CookCount + ").");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_decor_removed");
             return true;

@@ -219,7 +219,7 @@ namespace WanderersShelter.Modules
             // kind list on its ZNetView.
             rec.DecorCount++;
             rec.DecorKinds.Add(key);
-            ModuleSystem.WriteRootModule(rec, "ws_mod_decor", rec.DecorCount);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModDecor, rec.DecorCount);
             TentOwned.AddDecor(rec, key);
             var dRoot = TentRoot.FindFor(rec); if (dRoot != null) TentBlueprint.WriteKinds(dRoot.GetComponent<ZNetView>(), rec.DecorKinds);
             Jotunn.Logger.LogInfo("[WS] Decor '" + key + "' built in tent " + rec.TentId + " (total " + rec.DecorCount + ").");
@@ -247,7 +247,7 @@ namespace WanderersShelter.Modules
                 if (go == null) continue;
                 var net = go.GetComponent<ZNetView>();
                 if (net != null && net.GetZDO() != null &&
-                    net.GetZDO().GetString("ws_mod", "") == "decor:" + key)
+                    net.GetZDO().GetString(TentState.KeyModKind, "") == "decor:" + key)
                 {
                     target = go; break;
                 }
@@ -265,7 +265,7 @@ namespace WanderersShelter.Modules
             // zero.
             rec.DecorKinds.Remove(key);
             if (rec.DecorCount > 0) rec.DecorCount--;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_decor", rec.DecorCount);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModDecor, rec.DecorCount);
             var rRoot = TentRoot.FindFor(rec);
             if (rRoot != null) TentBlueprint.WriteKinds(rRoot.GetComponent<ZNetView>(), rec.DecorKinds);
             Jotunn.Logger.LogInfo("[WS] Decor '" + key + "' removed from tent " + rec.TentId + " (total " + rec.DecorCount + ").");

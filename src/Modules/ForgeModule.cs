@@ -84,7 +84,7 @@ namespace WanderersShelter.Modules
             }
 
             rec.ForgeLevel = 1;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_forge", 1);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModForge, 1);
             Jotunn.Logger.LogInfo("[WS] Forge built in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;
@@ -204,7 +204,7 @@ namespace WanderersShelter.Modules
             // ForgeExt goes up only after placement succeeds, so after a refunded failure the next
             // call tries the same tier again.
             rec.ForgeExt++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_forgeext", rec.ForgeExt);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModForgeExt, rec.ForgeExt);
             Jotunn.Logger.LogInfo("[WS] Forge upgraded (" + rec.ForgeExt + "/" + MaxExt + ") in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;

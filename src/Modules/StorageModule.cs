@@ -225,7 +225,7 @@ namespace WanderersShelter.Modules
             // The level then rises by one and is written to the root, and the new tier is marked
             // owned, so upgrading into it again costs nothing.
             rec.StorageLevel++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_storage", rec.StorageLevel);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModStorage, rec.StorageLevel);
             TentOwned.AddStorTier(rec, rec.StorageLevel);
             LogChestDims(newGo, rec.StorageLevel);
             Jotunn.Logger.LogInfo($"[WS] Storage upgraded to tier {rec.StorageLevel} in tent {rec.TentId}.");
@@ -337,7 +337,7 @@ namespace WanderersShelter.Modules
             }
             // Level 1 is set on the record and on the tent root, and tier 1 is marked owned.
             rec.StorageLevel = 1;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_storage", 1);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModStorage, 1);
             TentOwned.AddStorTier(rec, 1);
             TentOwned.AddStorTier(rec, 1);
             LogChestDims(placed, 1);
@@ -382,7 +382,7 @@ namespace WanderersShelter.Modules
             // Level 0 lets Build run again. TentOwned is not touched, so the later tier 1 rebuild
             // is free.
             rec.StorageLevel = 0;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_storage", 0);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModStorage, 0);
             Jotunn.Logger.LogInfo($"[WS] Storage removed from tent {rec.TentId} (tiers kept owned).");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_decor_removed");
             return true;

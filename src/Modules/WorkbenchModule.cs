@@ -173,7 +173,7 @@ namespace WanderersShelter.Modules
             // The count rises only after a successful placement and is written to the tent root
             // under ws_mod_wbext.
             rec.WbExt++;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_wbext", rec.WbExt);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModWbExt, rec.WbExt);
             Jotunn.Logger.LogInfo($"[WS] Workbench upgraded ({rec.WbExt}/{MaxExt}) in tent {rec.TentId}.");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;
@@ -192,7 +192,7 @@ namespace WanderersShelter.Modules
                 if (go == null) continue;
                 var nv2 = go.GetComponent<ZNetView>();
                 if (nv2 == null || nv2.GetZDO() == null) continue;
-                if (nv2.GetZDO().GetString("ws_mod", "") == kind) return go;
+                if (nv2.GetZDO().GetString(TentState.KeyModKind, "") == kind) return go;
             }
             return null;
         }
@@ -259,7 +259,7 @@ namespace WanderersShelter.Modules
             // Level 1 is set on the record and written to the root under ws_mod_workbench. WbExt
             // is not changed here.
             rec.WorkbenchLevel = 1;
-            ModuleSystem.WriteRootModule(rec, "ws_mod_workbench", 1);
+            ModuleSystem.WriteRootModule(rec, TentState.KeyModWorkbench, 1);
             Jotunn.Logger.LogInfo($"[WS] Workbench built in tent {rec.TentId}.");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
             return true;

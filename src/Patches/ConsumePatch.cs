@@ -8,6 +8,7 @@ using System;
 using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
+using WanderersShelter.Items;
 using WanderersShelter.Systems;
 
 namespace WanderersShelter.Patches
@@ -21,15 +22,15 @@ namespace WanderersShelter.Patches
             {
                 if (__instance == null || item == null || item.m_customData == null) return;
                 bool isKit = false;
-                if (item.m_dropPrefab != null && item.m_dropPrefab.name == "WS_TentKit") isKit = true;
+                if (item.m_dropPrefab != null && item.m_dropPrefab.name == TentKit.ItemName) isKit = true;
                 if (item.m_shared != null && item.m_shared.m_name == "$item_ws_tentkit") isKit = true;
                 if (!isKit) return;
                 // TryGetValue sets its out value to null when a key is absent, so these empty
                 // defaults become null for any missing key.
                 string bp = "", inv = "", acc = "", own = "";
                 if (item.m_customData != null)
-                { item.m_customData.TryGetValue("ws_bp", out bp); item.m_customData.TryGetValue("ws_inv", out inv);
-                  item.m_customData.TryGetValue("ws_acc", out acc); item.m_customData.TryGetValue("ws_own", out own); }
+                { item.m_customData.TryGetValue(TentBlueprint.CustomKey, out bp); item.m_customData.TryGetValue(TentBlueprint.InvKey, out inv);
+                  item.m_customData.TryGetValue(TentAccess.AccKey, out acc); item.m_customData.TryGetValue(TentState.KeyOwn, out own); }
                 BlueprintStash.Set(__instance.GetPlayerID(), bp, inv, item.m_gridPos, acc, own);
                 if (!string.IsNullOrEmpty(bp)) Jotunn.Logger.LogInfo("[WS] Blueprint stashed from kit.");
             }

@@ -7,6 +7,7 @@ using System;
 using HarmonyLib;
 using UnityEngine;
 using WanderersShelter.Config;
+using WanderersShelter.Systems;
 
 namespace WanderersShelter.Patches
 {
@@ -25,7 +26,7 @@ namespace WanderersShelter.Patches
                 ZNetView nv = go.GetComponent<ZNetView>();
                 string tent = "";
                 if (nv != null && nv.GetZDO() != null)
-                    tent = nv.GetZDO().GetString("ws_tent", "");
+                    tent = nv.GetZDO().GetString(TentState.KeyTent, "");
                 // The name match is case-sensitive: an untagged "WS_TentKit(Clone)" still logs,
                 // while "ws_x" does not.
                 if (string.IsNullOrEmpty(tent) && go.name.IndexOf("WS_", StringComparison.Ordinal) < 0) return;

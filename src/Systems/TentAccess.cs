@@ -107,7 +107,7 @@ namespace WanderersShelter.Systems
                 ZNetView zn = moduleGo.GetComponent<ZNetView>();
                 if (!TentState.TryRead(zn, out string tid, out long pid, out _)) return true;
                 ZDO moduleZdo = zn != null ? zn.GetZDO() : null;
-                string mod = ModuleForKind(moduleZdo != null ? moduleZdo.GetString("ws_mod", "") : "");
+                string mod = ModuleForKind(moduleZdo != null ? moduleZdo.GetString(TentState.KeyModKind, "") : "");
                 if (string.IsNullOrEmpty(mod)) return true; // ungated kind
                 if (pid == 0L) return true; // no owner recorded
                 long uid = user.GetPlayerID();

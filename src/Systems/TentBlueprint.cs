@@ -177,7 +177,7 @@ namespace WanderersShelter.Systems
                 PlaceFree(player, rec, o, yaw, Modules.WorkbenchModule.Prefab(),
                     Modules.WorkbenchModule.Offset(), Modules.WorkbenchModule.YawDeg(), "workbench");
                 rec.WorkbenchLevel = 1;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_workbench",
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModWorkbench,
                     rec.WorkbenchLevel);
             }
             if (stor > 0)
@@ -187,7 +187,7 @@ namespace WanderersShelter.Systems
                     Modules.StorageModule.Offset(), Modules.StorageModule.YawForTier(stier),
                     "storage");
                 rec.StorageLevel = stier;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_storage", stier);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModStorage, stier);
                 try
                 {
                     List<List<ItemSpec>> chests = LoadInv(invData);
@@ -212,14 +212,14 @@ namespace WanderersShelter.Systems
                 PlaceFree(player, rec, o, yaw, Modules.BedModule.TierPrefab(btier),
                     Modules.BedModule.OffsetFor(btier), Modules.BedModule.YawDeg(), "bed");
                 rec.BedLevel = btier;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_bed", btier);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModBed, btier);
             }
             if (forge > 0)
             {
                 PlaceFree(player, rec, o, yaw, Modules.ForgeModule.Prefab(),
                     Modules.ForgeModule.Offset(), Modules.ForgeModule.YawDeg(), "forge");
                 rec.ForgeLevel = 1;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_forge", rec.ForgeLevel);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModForge, rec.ForgeLevel);
             }
             if (stor <= 0 && !string.IsNullOrEmpty(invData)) // no chest module: saved contents go to the player's pack; what doesn't fit is lost
             {
@@ -259,7 +259,7 @@ namespace WanderersShelter.Systems
             if (wbext > 0)
             {
                 rec.WbExt = Math.Min(wbext, 4);
-                ModuleSystem.WriteRootModule(rec, "ws_mod_wbext", rec.WbExt);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModWbExt, rec.WbExt);
             }
 
             // Forge extensions.
@@ -278,7 +278,7 @@ namespace WanderersShelter.Systems
             if (forgeext > 0)
             {
                 rec.ForgeExt = Math.Min(forgeext, 6);
-                ModuleSystem.WriteRootModule(rec, "ws_mod_forgeext", rec.ForgeExt);
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModForgeExt, rec.ForgeExt);
             }
 
             if (bf > 0)
@@ -286,7 +286,7 @@ namespace WanderersShelter.Systems
                 PlaceFree(player, rec, o, yaw, Modules.BlackforgeModule.Prefab(),
                     Modules.BlackforgeModule.Offset(), Modules.BlackforgeModule.YawDeg(), "blackforge");
                 rec.BlackforgeLevel = 1;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_blackforge",
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModBlackforge,
                     rec.BlackforgeLevel);
             }
             GameObject bfMod = Modules.WorkbenchModule.FindModule(rec, "blackforge");
@@ -303,7 +303,7 @@ namespace WanderersShelter.Systems
             if (bfext > 0)
             {
                 rec.BlackforgeExt = Math.Min(bfext, 5);
-                ModuleSystem.WriteRootModule(rec, "ws_mod_blackforgeext",
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModBlackforgeExt,
                     rec.BlackforgeExt);
             }
 
@@ -322,7 +322,7 @@ namespace WanderersShelter.Systems
                             rec.CookCount++;
                     }
                     if (rec.CookCount > 0)
-                        ModuleSystem.WriteRootModule(rec, "ws_mod_cook",
+                        ModuleSystem.WriteRootModule(rec, TentState.KeyModCook,
                             rec.CookCount);
                 }
             }
@@ -333,7 +333,7 @@ namespace WanderersShelter.Systems
                 PlaceFree(player, rec, o, yaw, Modules.CauldronModule.Prefab(),
                     Modules.CauldronModule.Offset(), Modules.CauldronModule.YawDeg(), "cauldron");
                 rec.CauldronLevel = 1;
-                ModuleSystem.WriteRootModule(rec, "ws_mod_cauldron",
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModCauldron,
                     rec.CauldronLevel);
             }
             GameObject caldMod = Modules.WorkbenchModule.FindModule(rec, "cauldron");
@@ -352,7 +352,7 @@ namespace WanderersShelter.Systems
             if (caldext > 0)
             {
                 rec.CaldExt = Math.Min(caldext, 6);
-                ModuleSystem.WriteRootModule(rec, "ws_mod_caldext",
+                ModuleSystem.WriteRootModule(rec, TentState.KeyModCaldExt,
                     rec.CaldExt);
             }
 
@@ -382,7 +382,7 @@ namespace WanderersShelter.Systems
             if (tr != null)
             {
                 ZNetView zz = tr.GetComponent<ZNetView>();
-                TentState.WriteModule(zz, "ws_mod_decor", rec.DecorCount);
+                TentState.WriteModule(zz, TentState.KeyModDecor, rec.DecorCount);
                 WriteKinds(zz, rec.DecorKinds);
             }
             Jotunn.Logger.LogInfo("[WS] Blueprint applied: tent=" + rec.TentId

@@ -91,18 +91,18 @@ namespace WanderersShelter.Systems
             root.TentLevel = rec.TentLevel;
 
             // Persist extension and station module levels.
-            TentState.WriteModule(rz, "ws_mod_workbench", rec.WorkbenchLevel);
-            TentState.WriteModule(rz, "ws_mod_storage", rec.StorageLevel);
-            TentState.WriteModule(rz, "ws_mod_bed", rec.BedLevel);
-            TentState.WriteModule(rz, "ws_mod_decor", rec.DecorCount);
-            TentState.WriteModule(rz, "ws_mod_forge", rec.ForgeLevel);
-            TentState.WriteModule(rz, "ws_mod_wbext", rec.WbExt);
-            TentState.WriteModule(rz, "ws_mod_forgeext", rec.ForgeExt);
-            TentState.WriteModule(rz, "ws_mod_blackforge", rec.BlackforgeLevel);
-            TentState.WriteModule(rz, "ws_mod_blackforgeext", rec.BlackforgeExt);
-            TentState.WriteModule(rz, "ws_mod_cook", rec.CookCount);
-            TentState.WriteModule(rz, "ws_mod_cauldron", rec.CauldronLevel);
-            TentState.WriteModule(rz, "ws_mod_caldext", rec.CaldExt);
+            TentState.WriteModule(rz, TentState.KeyModWorkbench, rec.WorkbenchLevel);
+            TentState.WriteModule(rz, TentState.KeyModStorage, rec.StorageLevel);
+            TentState.WriteModule(rz, TentState.KeyModBed, rec.BedLevel);
+            TentState.WriteModule(rz, TentState.KeyModDecor, rec.DecorCount);
+            TentState.WriteModule(rz, TentState.KeyModForge, rec.ForgeLevel);
+            TentState.WriteModule(rz, TentState.KeyModWbExt, rec.WbExt);
+            TentState.WriteModule(rz, TentState.KeyModForgeExt, rec.ForgeExt);
+            TentState.WriteModule(rz, TentState.KeyModBlackforge, rec.BlackforgeLevel);
+            TentState.WriteModule(rz, TentState.KeyModBlackforgeExt, rec.BlackforgeExt);
+            TentState.WriteModule(rz, TentState.KeyModCook, rec.CookCount);
+            TentState.WriteModule(rz, TentState.KeyModCauldron, rec.CauldronLevel);
+            TentState.WriteModule(rz, TentState.KeyModCaldExt, rec.CaldExt);
 
             // Refresh data markers on already-placed pieces.
             foreach (GameObject piece in rec.Pieces)

@@ -33,7 +33,7 @@ namespace WanderersShelter.Systems
         public static Sets ReadSets(ZNetView rootView)
         {
             Sets s = new Sets();
-            try { var z = rootView != null ? rootView.GetZDO() : null; if (z == null) { return s; } ParseInto(s, z.GetString("ws_own", "")); } catch (Exception e) { Jotunn.Logger.LogWarning("[WS] Owned read failed: " + e.Message); }
+            try { var z = rootView != null ? rootView.GetZDO() : null; if (z == null) { return s; } ParseInto(s, z.GetString(TentState.KeyOwn, "")); } catch (Exception e) { Jotunn.Logger.LogWarning("[WS] Owned read failed: " + e.Message); }
             return s;
         }
 
@@ -43,7 +43,7 @@ namespace WanderersShelter.Systems
         public static void WriteSets(ZNetView rootView, Sets s)
         {
             if (rootView == null || s == null) { return; }
-            try { var z = rootView.GetZDO(); if (z == null) { return; } z.Set("ws_own", Pack(s)); } catch (Exception e) { Jotunn.Logger.LogWarning("[WS] Owned write failed: " + e.Message); }
+            try { var z = rootView.GetZDO(); if (z == null) { return; } z.Set(TentState.KeyOwn, Pack(s)); } catch (Exception e) { Jotunn.Logger.LogWarning("[WS] Owned write failed: " + e.Message); }
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace WanderersShelter.Systems
                 if (z == null) { return; }
                 // A non-empty ws_own means migration has already happened. Later Add* writes are
                 // therefore never overwritten by the legacy values.
-                if (!string.IsNullOrEmpty(z.GetString("ws_own", ""))) { return; }
+                if (!string.IsNullOrEmpty(z.GetString(TentState.KeyOwn, ""))) { return; }
                 var s = new Sets();
                 // Legacy levels expand into full ranges: BedLevel 3 gives bed 1,2,3, and CaldExt 2
                 // gives cald 0,1.

@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using WanderersShelter.Items;
 
 namespace WanderersShelter.Systems
 {
@@ -117,7 +118,7 @@ namespace WanderersShelter.Systems
 
             // A local pack needs the kit prefab and a free slot for the kit before anything is
             // touched.
-            if (!handoff && (ObjectDB.instance.GetItemPrefab("WS_TentKit") == null || player.GetInventory() == null || !player.GetInventory().HaveEmptySlot()))
+            if (!handoff && (ObjectDB.instance.GetItemPrefab(TentKit.ItemName) == null || player.GetInventory() == null || !player.GetInventory().HaveEmptySlot()))
             { data.FailKey = "$msg_ws_pack_unsafe"; ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_pack_unsafe"); Jotunn.Logger.LogWarning("[WS] Pack aborted: no kit prefab or no free slot for the kit, tent " + rec.TentId + " left intact."); return false; }
 
             if (hasBed)
@@ -136,7 +137,7 @@ namespace WanderersShelter.Systems
             data.Blueprint = bp; data.InvData = invData; data.Slot = slot; data.Acc = TentAccess.PackFlags(TentAccess.ReadAll(tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null));
             ZNetView ownerView = tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null;
             ZDO ownerZdo = ownerView != null ? ownerView.GetZDO() : null;
-            data.Own = ownerZdo != null ? ownerZdo.GetString("ws_own", "") : "";
+            data.Own = ownerZdo != null ? ownerZdo.GetString(TentState.KeyOwn, "") : "";
             // Pieces are removed through ZNetScene so the removal goes through the network layer;
             // destroyed counts each one.
             foreach (GameObject go in rec.Pieces)
@@ -149,7 +150,7 @@ namespace WanderersShelter.Systems
             // Local pack returns the kit; on handoff the kit is returned elsewhere.
             if (!handoff)
             {
-                GameObject kitPrefab = ObjectDB.instance.GetItemPrefab("WS_TentKit");
+                GameObject kitPrefab = ObjectDB.instance.GetItemPrefab(TentKit.ItemName);
                 if (kitPrefab != null && player.GetInventory() != null)
                 {
                     if (!GiveKit(player, kitPrefab, bp, invData, slot, data.Acc, data.Own))
@@ -185,10 +186,10 @@ namespace WanderersShelter.Systems
                 return player.GetInventory().AddItem(kitPrefab, 1);
             // Each custom key is written only when its value is non-empty, so a plain pack carries
             // none of them.
-            if (!string.IsNullOrEmpty(blueprint)) { data.m_customData["ws_bp"] = blueprint; }
-            if (!string.IsNullOrEmpty(invData)) { data.m_customData["ws_inv"] = invData; }
-            if (!string.IsNullOrEmpty(acc)) { data.m_customData["ws_acc"] = acc; }
-            if (!string.IsNullOrEmpty(own)) { data.m_customData["ws_own"] = own; }
+            if (!string.IsNullOrEmpty(blueprint)) { data.m_customData[TentBlueprint.CustomKey] = blueprint; }
+            if (!string.IsNullOrEmpty(invData)) { data.m_customData[TentBlueprint.InvKey] = invData; }
+            if (!string.IsNullOrEmpty(acc)) { data.m_customData[TentAccess.AccKey] = acc; }
+            if (!string.IsNullOrEmpty(own)) { data.m_customData[TentState.KeyOwn] = own; }
 
             // The saved slot is tried only when both coordinates are 0 or more. If that AddItem
             // fails, the plain AddItem result is returned instead.
@@ -262,7 +263,7 @@ namespace WanderersShelter.Systems
                 ZDO zdo = view.GetZDO();
                 // The new owner is stored as a decimal string on every loaded piece carrying that
                 // tent id. Only pieces with a ZDO are counted.
-                if (zdo != null) { zdo.Set("ws_owner", playerId.ToString()); stamped++; }
+                if (zdo != null) { zdo.Set(TentState.KeyOwner, playerId.ToString()); stamped++; }
             }
             // The registry is rebuilt so it reads the newly stamped owner.
             TentRegistry.Rebuild();

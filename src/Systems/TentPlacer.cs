@@ -233,7 +233,7 @@ namespace WanderersShelter.Systems
             if (b != null && ModuleSystem.PlaceModule(player, record, origin, doorYaw, b, new Vector3( 1.2f, 0.34f, 1.0f), 0f, "decor:rug_wolf") != null) { n++; record.DecorKinds.Add("rug_wolf"); }
             record.DecorCount += n;
             var r = TentRoot.FindFor(record);
-            if (r != null) { TentState.WriteModule(r.GetComponent<ZNetView>(), "ws_mod_decor", record.DecorCount); TentBlueprint.WriteKinds(r.GetComponent<ZNetView>(), record.DecorKinds); }
+            if (r != null) { TentState.WriteModule(r.GetComponent<ZNetView>(), TentState.KeyModDecor, record.DecorCount); TentBlueprint.WriteKinds(r.GetComponent<ZNetView>(), record.DecorKinds); }
         }
 
         /// <summary>

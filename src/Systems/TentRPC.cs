@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Jotunn.Entities;
 using Jotunn.Managers;
 using UnityEngine;
+using WanderersShelter.Items;
 using WanderersShelter.Modules;
 using Logger = Jotunn.Logger;
 
@@ -506,7 +507,7 @@ namespace WanderersShelter.Systems
                     string own = package.ReadString();
                     if (player != null)
                     {
-                        GameObject kitPrefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab("WS_TentKit") : null;
+                        GameObject kitPrefab = ObjectDB.instance != null ? ObjectDB.instance.GetItemPrefab(TentKit.ItemName) : null;
                         if (kitPrefab != null)
                         {
                             bool gave = TentPacker.GiveKit(player, kitPrefab, blueprint, invData, new Vector2i(slotX, slotY), acc, own);

@@ -118,18 +118,18 @@ internal static class TentRegistry
                 // after it; if no piece carries one, the levels keep their initial values.
                 if (p == null || p.GetComponent<TentRoot>() == null) continue;
                 var zview = p.GetComponent<ZNetView>();
-                kv.Value.WorkbenchLevel = TentState.ReadModule(zview, "ws_mod_workbench");
-                kv.Value.StorageLevel = TentState.ReadModule(zview, "ws_mod_storage");
-                kv.Value.BedLevel = TentState.ReadModule(zview, "ws_mod_bed");
-                kv.Value.DecorCount = TentState.ReadModule(zview, "ws_mod_decor");
-                kv.Value.ForgeLevel = TentState.ReadModule(zview, "ws_mod_forge");
-                kv.Value.WbExt = TentState.ReadModule(zview, "ws_mod_wbext");
-                kv.Value.ForgeExt = TentState.ReadModule(zview, "ws_mod_forgeext");
-                kv.Value.BlackforgeLevel = TentState.ReadModule(zview, "ws_mod_blackforge");
-                kv.Value.BlackforgeExt = TentState.ReadModule(zview, "ws_mod_blackforgeext");
-                kv.Value.CookCount = TentState.ReadModule(zview, "ws_mod_cook");
-                kv.Value.CauldronLevel = TentState.ReadModule(zview, "ws_mod_cauldron");
-                kv.Value.CaldExt = TentState.ReadModule(zview, "ws_mod_caldext");
+                kv.Value.WorkbenchLevel = TentState.ReadModule(zview, TentState.KeyModWorkbench);
+                kv.Value.StorageLevel = TentState.ReadModule(zview, TentState.KeyModStorage);
+                kv.Value.BedLevel = TentState.ReadModule(zview, TentState.KeyModBed);
+                kv.Value.DecorCount = TentState.ReadModule(zview, TentState.KeyModDecor);
+                kv.Value.ForgeLevel = TentState.ReadModule(zview, TentState.KeyModForge);
+                kv.Value.WbExt = TentState.ReadModule(zview, TentState.KeyModWbExt);
+                kv.Value.ForgeExt = TentState.ReadModule(zview, TentState.KeyModForgeExt);
+                kv.Value.BlackforgeLevel = TentState.ReadModule(zview, TentState.KeyModBlackforge);
+                kv.Value.BlackforgeExt = TentState.ReadModule(zview, TentState.KeyModBlackforgeExt);
+                kv.Value.CookCount = TentState.ReadModule(zview, TentState.KeyModCook);
+                kv.Value.CauldronLevel = TentState.ReadModule(zview, TentState.KeyModCauldron);
+                kv.Value.CaldExt = TentState.ReadModule(zview, TentState.KeyModCaldExt);
                 kv.Value.DecorKinds = TentBlueprint.ReadKinds(zview);
                 break;
             }
@@ -154,7 +154,7 @@ internal static class TentRegistry
                 TentGround.MakeIndestructible(p);
                 var zv = p.GetComponent<ZNetView>();
                 if (zv == null || zv.GetZDO() == null) continue;
-                string m = zv.GetZDO().GetString("ws_mod", "");
+                string m = zv.GetZDO().GetString(TentState.KeyModKind, "");
                 if (string.IsNullOrEmpty(m)) continue;
                 // A totem piece loaded without its component gets one again, and its visuals are
                 // reapplied.
@@ -318,7 +318,7 @@ internal static class TentRegistry
             if (p == null) continue;
             var zv = p.GetComponent<ZNetView>();
             if (zv == null || zv.GetZDO() == null) continue;
-            string t = zv.GetZDO().GetString("ws_mod", "");
+            string t = zv.GetZDO().GetString(TentState.KeyModKind, "");
             if (t != null && t.StartsWith(tagPrefix) && int.TryParse(t.Substring(tagPrefix.Length), out int n))
                 list.Add(Tuple.Create(n, p));
         }

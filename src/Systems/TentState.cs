@@ -49,7 +49,7 @@ namespace WanderersShelter.Systems
             ownerId = 0L;
             // Defaults are set before any return, so a failed read still yields an empty id, owner
             // 0 and level 1.
-            tentLevel = 1;
+            tentLevel = DefaultLevel;
             if (nview == null) return false;
             ZDO zdo = nview.GetZDO();
             if (zdo == null) return false;
@@ -62,7 +62,7 @@ namespace WanderersShelter.Systems
             // read still succeeds.
             if (long.TryParse(zdo.GetString(KeyOwner, "0"), out owner))
                 ownerId = owner;
-            tentLevel = zdo.GetInt(KeyLevel, 1);
+            tentLevel = zdo.GetInt(KeyLevel, DefaultLevel);
             return true;
         }
 

@@ -73,7 +73,7 @@ namespace WanderersShelter.Systems
                         ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_not_owner");
                         return true;
                     }
-                    TentRPC.Op(player, tentId, "up_camp", "");
+                    TentRPC.Op(player, tentId, TentRPC.OpUpgradeCamp, "");
                 }
                 else
                 {
