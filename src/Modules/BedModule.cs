@@ -55,7 +55,7 @@ namespace WanderersShelter.Modules
 
         internal static float YawDeg()
         {
-            return 0f;
+            return LocalYaw;
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace WanderersShelter.Modules
             // Resources are taken before placing, and the refund below hands them back if
             // placement fails; for an owned tier null is passed instead of the cost.
             if (!ownedBed && !ModuleSystem.Consume(player, cost)) return false;
-            if (ModuleSystem.PlaceModule(player, tent, pos, hide, prefab, LocalOffset, 0f, ModKind) == null)
+            if (ModuleSystem.PlaceModule(player, tent, pos, hide, prefab, LocalOffset, LocalYaw, ModKind) == null)
             {
                 ModuleSystem.Refund(player, ownedBed ? null : cost);
                 return false;
@@ -150,7 +150,7 @@ namespace WanderersShelter.Modules
             { ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_tent_nothing"); return false; }
             if (tent.BedLevel <= 0)
             { ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_tent_nothing"); return false; }
-            if (tent.BedLevel >= 3)
+            if (tent.BedLevel >= MaxTier)
             { ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_level_max"); return false; }
             Vector3 pos;
             Quaternion hide;
@@ -174,7 +174,7 @@ namespace WanderersShelter.Modules
             // to be added.
             GameObject old = WorkbenchModule.FindModule(tent, ModKind);
             if (ModuleSystem.PlaceModule(player, tent, pos, hide, prefab,
-                    OffsetFor(tent.BedLevel + 1), 0f, ModKind) == null)
+                    OffsetFor(tent.BedLevel + 1), LocalYaw, ModKind) == null)
             { ModuleSystem.Refund(player, ownedNext ? null : cost); return false; }
             // The old bed is destroyed only after the new one is placed, so a failed placement
             // leaves the current bed standing.

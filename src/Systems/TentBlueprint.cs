@@ -115,7 +115,7 @@ namespace WanderersShelter.Systems
                 if (stor == 2) stor = 3;
                 else if (stor == 3) stor = 4;
             }
-            tentLevel = Mathf.Clamp(tentLevel, 1, 3);
+            tentLevel = Mathf.Clamp(tentLevel, 1, TentLevelSystem.MaxLevel);
             foreach (string raw in kindsStr.Split(','))
             {
                 string k = raw.Trim().ToLowerInvariant();
@@ -182,7 +182,7 @@ namespace WanderersShelter.Systems
             }
             if (stor > 0)
             {
-                int stier = Mathf.Clamp(stor, 1, 6);
+                int stier = Mathf.Clamp(stor, 1, Modules.StorageModule.MaxTier);
                 PlaceFree(player, rec, o, yaw, Modules.StorageModule.TierPrefab(stier),
                     Modules.StorageModule.Offset(), Modules.StorageModule.YawForTier(stier),
                     "storage");
@@ -208,7 +208,7 @@ namespace WanderersShelter.Systems
             }
             if (bed > 0)
             {
-                int btier = Mathf.Clamp(bed, 1, 3);
+                int btier = Mathf.Clamp(bed, 1, Modules.BedModule.MaxTier);
                 PlaceFree(player, rec, o, yaw, Modules.BedModule.TierPrefab(btier),
                     Modules.BedModule.OffsetFor(btier), Modules.BedModule.YawDeg(), "bed");
                 rec.BedLevel = btier;
@@ -244,7 +244,7 @@ namespace WanderersShelter.Systems
                 catch (Exception e) { Jotunn.Logger.LogWarning("[WS] Chest spill failed: " + e.Message); }
             }
             GameObject wbMod = Modules.WorkbenchModule.FindModule(rec, "workbench");
-            for (int i = 0; i < wbext && i < 4; i++)
+            for (int i = 0; i < wbext && i < Modules.WorkbenchModule.MaxExt; i++)
             {
                 GameObject extPrefab =
                     ModuleSystem.FindVanillaPrefab("piece_workbench_ext" + (i + 1));
@@ -258,13 +258,13 @@ namespace WanderersShelter.Systems
 
             if (wbext > 0)
             {
-                rec.WbExt = Math.Min(wbext, 4);
+                rec.WbExt = Math.Min(wbext, Modules.WorkbenchModule.MaxExt);
                 ModuleSystem.WriteRootModule(rec, TentState.KeyModWbExt, rec.WbExt);
             }
 
             // Forge extensions.
             GameObject forgeMod = Modules.WorkbenchModule.FindModule(rec, "forge");
-            for (int i = 0; i < forgeext && i < 6; i++)
+            for (int i = 0; i < forgeext && i < Modules.ForgeModule.MaxExt; i++)
             {
                 GameObject extPrefab = ModuleSystem.FindVanillaPrefab("forge_ext" + (i + 1));
                 if (extPrefab == null || forgeMod == null) continue;
@@ -277,7 +277,7 @@ namespace WanderersShelter.Systems
 
             if (forgeext > 0)
             {
-                rec.ForgeExt = Math.Min(forgeext, 6);
+                rec.ForgeExt = Math.Min(forgeext, Modules.ForgeModule.MaxExt);
                 ModuleSystem.WriteRootModule(rec, TentState.KeyModForgeExt, rec.ForgeExt);
             }
 
@@ -290,7 +290,7 @@ namespace WanderersShelter.Systems
                     rec.BlackforgeLevel);
             }
             GameObject bfMod = Modules.WorkbenchModule.FindModule(rec, "blackforge");
-            for (int i = 0; i < bfext && i < 5; i++)
+            for (int i = 0; i < bfext && i < Modules.BlackforgeModule.MaxExt; i++)
             {
                 GameObject extPrefab = ModuleSystem.FindVanillaPrefab(Modules.BlackforgeModule.ExtPrefabName(i));
                 if (extPrefab == null || bfMod == null) continue;
@@ -302,7 +302,7 @@ namespace WanderersShelter.Systems
             }
             if (bfext > 0)
             {
-                rec.BlackforgeExt = Math.Min(bfext, 5);
+                rec.BlackforgeExt = Math.Min(bfext, Modules.BlackforgeModule.MaxExt);
                 ModuleSystem.WriteRootModule(rec, TentState.KeyModBlackforgeExt,
                     rec.BlackforgeExt);
             }
@@ -314,10 +314,10 @@ namespace WanderersShelter.Systems
                     ModuleSystem.FindVanillaPrefab("piece_cookingstation");
                 if (cookPrefab != null)
                 {
-                    for (int c = 0; c < cook && c < 2; c++)
+                    for (int c = 0; c < cook && c < Modules.CookModule.MaxSpits; c++)
                     {
                         if (ModuleSystem.PlaceModule(player, rec, o, yaw, cookPrefab,
-                                Modules.CookModule.SlotFor(c), 186f,
+                                Modules.CookModule.SlotFor(c), Modules.CookModule.SlotYaw,
                                 "cook:" + c) != null)
                             rec.CookCount++;
                     }
@@ -337,7 +337,7 @@ namespace WanderersShelter.Systems
                     rec.CauldronLevel);
             }
             GameObject caldMod = Modules.WorkbenchModule.FindModule(rec, "cauldron");
-            for (int i = 0; i < caldext && i < 6; i++)
+            for (int i = 0; i < caldext && i < Modules.CauldronModule.MaxExt; i++)
             {
                 GameObject extPrefab = ModuleSystem.FindVanillaPrefab(
                     Modules.CauldronModule.ExtPrefabName(i));
@@ -351,7 +351,7 @@ namespace WanderersShelter.Systems
             }
             if (caldext > 0)
             {
-                rec.CaldExt = Math.Min(caldext, 6);
+                rec.CaldExt = Math.Min(caldext, Modules.CauldronModule.MaxExt);
                 ModuleSystem.WriteRootModule(rec, TentState.KeyModCaldExt,
                     rec.CaldExt);
             }

@@ -74,14 +74,14 @@ namespace WanderersShelter.Systems
             long creatorId = player.GetPlayerID();
             int made = 0;
             // Steps of 2 from -7 to 7: points with dx^2+dz^2 > 6.5^2 ignored (core and 8m).
-            float limit = 6.5f;
+            float limit = FloorRadius;
             float limitSq = limit * limit;
             // Worked case: x and z each take -7, -5, ..., 7 (8 values, 64 points). Any point with
             // a ±7 coordinate exceeds 42.25, and so do the four (±5, ±5) points at 50. That leaves
             // 6 × 6 − 4 = 32 tiles.
-            for (float x = -7f; x <= 7f; x += 2f)
+            for (float x = -7f; x <= 7f; x += FloorStep)
             {
-                for (float z = -7f; z <= 7f; z += 2f)
+                for (float z = -7f; z <= 7f; z += FloorStep)
                 {
                     if (x * x + z * z > limitSq)
                     {
@@ -167,7 +167,7 @@ namespace WanderersShelter.Systems
                 float dx = p.x - origin.x;
                 float dz = p.z - origin.z;
                 // Horizontal distance only (height ignored), compared squared: 14 m gives 196.
-                if (dx * dx + dz * dz > 14f * 14f)
+                if (dx * dx + dz * dz > ClearRadius * ClearRadius)
                 {
                     continue;
                 }

@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using WanderersShelter.Modules;
 
 namespace WanderersShelter.Systems
 {
@@ -84,7 +85,7 @@ namespace WanderersShelter.Systems
                     else if (k == "stor") { s.Stor = IntList(v); }
                     else if (k == "cald") { s.Cald = IntList(v); }
                     else if (k == "decor") { foreach (string d in v.Split(',')) { string e = d.Trim().ToLowerInvariant(); if (!string.IsNullOrEmpty(e) && !s.Decor.Contains(e)) { s.Decor.Add(e); } } }
-                    else if (k == "cook") { int n; if (int.TryParse(v, out n)) { s.CookMax = Math.Max(0, Math.Min(n, 2)); } }
+                    else if (k == "cook") { int n; if (int.TryParse(v, out n)) { s.CookMax = Math.Max(0, Math.Min(n, CookModule.MaxSpits)); } }
                     else if (k == "cauldron") { s.Cauldron = (v == "1"); }
                 }
             }
@@ -138,7 +139,7 @@ namespace WanderersShelter.Systems
                 for (int i = 1; i <= rec.BedLevel; i++) { s.Bed.Add(i); }
                 for (int i = 1; i <= rec.StorageLevel; i++) { s.Stor.Add(i); }
                 for (int i = 0; i < rec.CaldExt; i++) { s.Cald.Add(i); }
-                if (rec.CookCount > 0) { s.CookMax = Math.Min(rec.CookCount, 2); }
+                if (rec.CookCount > 0) { s.CookMax = Math.Min(rec.CookCount, CookModule.MaxSpits); }
                 if (rec.CauldronLevel > 0) { s.Cauldron = true; }
                 if (rec.DecorKinds != null) { foreach (string k in rec.DecorKinds) { if (!string.IsNullOrEmpty(k) && !s.Decor.Contains(k)) { s.Decor.Add(k); } } }
                 // With nothing to store, ws_own stays empty, so the next query runs this check
@@ -182,11 +183,11 @@ namespace WanderersShelter.Systems
         /// Returns the larger of the record's cook count (capped at 2) and the stored cap.
         /// CookCount 1 with stored 2 gives 2.
         /// </summary>
-        public static int CookMax(TentRecord rec) { var v = RootOf(rec); EnsureMigrated(rec, v); return Math.Max(rec != null ? Math.Min(rec.CookCount, 2) : 0, ReadSets(v).CookMax); }
+        public static int CookMax(TentRecord rec) { var v = RootOf(rec); EnsureMigrated(rec, v); return Math.Max(rec != null ? Math.Min(rec.CookCount, CookModule.MaxSpits) : 0, ReadSets(v).CookMax); }
         /// <summary>
         /// Only raises the stored cap. With 2 stored, n=1 leaves 2, and n=7 clamps to 2.
         /// </summary>
-        public static void SetCookMax(TentRecord rec, int n) { var v = RootOf(rec); if (v == null) { return; } var s = ReadSets(v); s.CookMax = Math.Max(s.CookMax, Math.Max(0, Math.Min(n, 2))); WriteSets(v, s); }
+        public static void SetCookMax(TentRecord rec, int n) { var v = RootOf(rec); if (v == null) { return; } var s = ReadSets(v); s.CookMax = Math.Max(s.CookMax, Math.Max(0, Math.Min(n, CookModule.MaxSpits))); WriteSets(v, s); }
         public static bool IsCauldron(TentRecord rec) { if (rec != null && rec.CauldronLevel > 0) { return true; } var v = RootOf(rec); EnsureMigrated(rec, v); return ReadSets(v).Cauldron; }
         public static void SetCauldron(TentRecord rec) { var v = RootOf(rec); if (v == null) { return; } var s = ReadSets(v); s.Cauldron = true; WriteSets(v, s); }
 

@@ -53,6 +53,6 @@ namespace WanderersShelter.Systems
         /// <summary>
         /// Starts at 1 and is copied into each piece's tent state when it is tagged.
         /// </summary>
-        public int TentLevel = 1;
+        public int TentLevel = TentState.DefaultLevel;
     }
 }

@@ -184,12 +184,12 @@ internal static class TentRegistry
             // Counted pieces only ever raise the stored values, capped at the same maxima that
             // EnsureExtLayout passes to RelayoutExt; for example, 5 live wbext pieces against a
             // stored 2 give 4.
-            if (wbExt > kv.Value.WbExt) { kv.Value.WbExt = Math.Min(wbExt, 4); recount = true; }
-            if (fgExt > kv.Value.ForgeExt) { kv.Value.ForgeExt = Math.Min(fgExt, 6); recount = true; }
+            if (wbExt > kv.Value.WbExt) { kv.Value.WbExt = Math.Min(wbExt, WorkbenchModule.MaxExt); recount = true; }
+            if (fgExt > kv.Value.ForgeExt) { kv.Value.ForgeExt = Math.Min(fgExt, ForgeModule.MaxExt); recount = true; }
             if (decor > kv.Value.DecorCount) { kv.Value.DecorCount = decor; recount = true; }
-            if (bfExt > kv.Value.BlackforgeExt) { kv.Value.BlackforgeExt = Math.Min(bfExt, 5); recount = true; }
-            if (cookAlive > kv.Value.CookCount) { kv.Value.CookCount = Math.Min(cookAlive, 2); recount = true; }
-            if (caldExt > kv.Value.CaldExt) { kv.Value.CaldExt = Math.Min(caldExt, 6); recount = true; }
+            if (bfExt > kv.Value.BlackforgeExt) { kv.Value.BlackforgeExt = Math.Min(bfExt, BlackforgeModule.MaxExt); recount = true; }
+            if (cookAlive > kv.Value.CookCount) { kv.Value.CookCount = Math.Min(cookAlive, CookModule.MaxSpits); recount = true; }
+            if (caldExt > kv.Value.CaldExt) { kv.Value.CaldExt = Math.Min(caldExt, CauldronModule.MaxExt); recount = true; }
             // Kind list: authoritative tent-root tag; fall back to piece tags.
             if (kv.Value.DecorKinds == null || kv.Value.DecorKinds.Count == 0)
             {
@@ -253,10 +253,10 @@ internal static class TentRegistry
     private static void EnsureExtLayout(TentRecord rec)
     {
         if (rec == null) return;
-        RelayoutExt(rec, "workbench", "wbext", 4, i => WorkbenchModule.ExtOffset(i));
-        RelayoutExt(rec, "forge", "forgeext", 6, i => ForgeModule.ExtOffset(i));
-        RelayoutExt(rec, "blackforge", "bfext", 5, i => BlackforgeModule.ExtOffset(i));
-        RelayoutExt(rec, "cauldron", "caldext", 6, i => CauldronModule.ExtOffset(i));
+        RelayoutExt(rec, "workbench", "wbext", WorkbenchModule.MaxExt, i => WorkbenchModule.ExtOffset(i));
+        RelayoutExt(rec, "forge", "forgeext", ForgeModule.MaxExt, i => ForgeModule.ExtOffset(i));
+        RelayoutExt(rec, "blackforge", "bfext", BlackforgeModule.MaxExt, i => BlackforgeModule.ExtOffset(i));
+        RelayoutExt(rec, "cauldron", "caldext", CauldronModule.MaxExt, i => CauldronModule.ExtOffset(i));
     }
 
     private static void EnsureGround(TentRecord rec)
@@ -379,7 +379,7 @@ internal static class TentRegistry
         {
             TentId = Guid.NewGuid().ToString("N"),
             OwnerId = playerId,
-            TentLevel = 1,
+            TentLevel = TentState.DefaultLevel,
             LastDeployUtc = DateTime.UtcNow
         };
         Records[playerId] = rec;

@@ -15,7 +15,7 @@ internal class TentRoot : MonoBehaviour
 {
     public string TentId = "";
     public long OwnerId;
-    public int TentLevel = 1;
+    public int TentLevel = TentState.DefaultLevel;
 
     private void Awake()
     {
