@@ -27,7 +27,7 @@ namespace WanderersShelter.Commands
                 long pid = player.GetPlayerID();
                 int live = TentRegistry.LivePieceCount(pid);
                 bool active = TentRegistry.HasActive(pid);
-                string br = "";
+                string details = "";
                 TentRecord rec;
                 if (TentRegistry.TryGet(pid, out rec))
                 {
@@ -36,7 +36,7 @@ namespace WanderersShelter.Commands
                     string tidShort = rec.TentId.Length > 8 ? rec.TentId.Substring(0, 8) : rec.TentId;
                     // Each value pair joined by + prints a level followed by its extension, e.g.
                     // workbench=2+1.
-                    br = " tent=" + tidShort
+                    details = " tent=" + tidShort
                         + " owner=" + rec.OwnerId
                         + " level=" + rec.TentLevel
                         + " workbench=" + rec.WorkbenchLevel + "+" + rec.WbExt
@@ -52,10 +52,10 @@ namespace WanderersShelter.Commands
                     var perms = TentAccess.ReadAll(root != null ? root.GetComponent<ZNetView>() : null);
                     // Each flag prints as 1 or 0; ReadAll is given null when no root is found for
                     // the record.
-                    br += " acc=wb:" + (perms["workbench"] ? 1 : 0) + " forge:" + (perms["forge"] ? 1 : 0)
+                    details += " acc=wb:" + (perms["workbench"] ? 1 : 0) + " forge:" + (perms["forge"] ? 1 : 0)
                         + " stor:" + (perms["storage"] ? 1 : 0) + " bed:" + (perms["bed"] ? 1 : 0);
                 }
-                shelterInfo = "id=" + pid + " active=" + active + " pieces=" + live + br;
+                shelterInfo = "id=" + pid + " active=" + active + " pieces=" + live + details;
             }
             Jotunn.Logger.LogInfo("WanderersShelter v0.1.2: " + shelterInfo + ".");
         }

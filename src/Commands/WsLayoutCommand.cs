@@ -39,8 +39,8 @@ namespace WanderersShelter.Commands
             foreach (ZNetView v in ZNetScene.instance.m_instances.Values)
             {
                 if (v == null || v.gameObject == null || v.GetComponent<Piece>() == null) continue;
-                string mod; long owner; int tid;
-                if (TentState.TryRead(v, out mod, out owner, out tid)) continue; // tracked: not layout debris
+                string tentId; long owner; int level;
+                if (TentState.TryRead(v, out tentId, out owner, out level)) continue; // tracked: not layout debris
                 Vector3 wp = v.transform.position;
                 // The distance is full 3D, so a piece far above or below the root is left out;
                 // e.g. root (100,30,50) and piece (103,30,46) are 5 m apart, so the piece counts.
@@ -52,13 +52,12 @@ namespace WanderersShelter.Commands
                 string pn = v.gameObject.name.Replace("(Clone)", "").Trim();
                 Vector3 d = wp - tentPos;
                 Vector3 lp = Quaternion.Inverse(tentRot) * d;
-                // The logged localYaw is the piece's yaw relative to the tent (wYaw), and worldYaw
-                // is its own world yaw (held in localYaw).
-                float localYaw = v.transform.rotation.eulerAngles.y;
-                float wYaw = (Quaternion.Inverse(tentRot) * v.transform.rotation).eulerAngles.y;
+                // localYaw is the piece's yaw relative to the tent, and worldYaw its own world yaw.
+                float worldYaw = v.transform.rotation.eulerAngles.y;
+                float localYaw = (Quaternion.Inverse(tentRot) * v.transform.rotation).eulerAngles.y;
                 Jotunn.Logger.LogInfo(string.Format(
                     "[WS] LAYOUT prefab={0} local=({1:F2}, {2:F2}) localYaw={3:F0} world=({4:F2}, {5:F2}, {6:F2}) worldYaw={7:F0}",
-                    pn, lp.x, lp.z, wYaw, wp.x, wp.y, wp.z, localYaw));
+                    pn, lp.x, lp.z, localYaw, wp.x, wp.y, wp.z, worldYaw));
             }
             Jotunn.Logger.LogInfo("[WS] ws_layout " + (clear ? "cleared" : "found") + ": " + found + " untracked piece(s).");
         }

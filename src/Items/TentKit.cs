@@ -3,7 +3,7 @@
  * custom status effect that raises a shelter. Register adds the English and Ukrainian strings
  * first, then the status effect, then the item with its workbench recipe and optional icon. When
  * the kit is drunk, SE_DeployTent.Setup places the shelter and reads the player's stash once. It
- * then either refunds the kit with that data or restores slot, access, blueprint and owner in that
+ * then either refunds the kit with that data or restores slot, access, blueprint and owned sets in that
  * order, looking the shelter record up afresh before each step.
  */
 using System;
@@ -62,7 +62,7 @@ namespace WanderersShelter.Items
 
             RegisterLocalization();
 
-            // Deploy status effect: raises the shelter and restores the stashed layout and ownership.
+            // Deploy status effect: raises the shelter and restores the stashed layout and owned sets.
             var deploy = ScriptableObject.CreateInstance<SE_DeployTent>();
             deploy.name = "SE_WS_DeployTent";
             deploy.m_name = "$se_ws_deploy";
@@ -165,9 +165,9 @@ namespace WanderersShelter.Items
                 bool placed = TentPlacer.Place(player);
 
                 // Single stash read for this deploy.
-                string blueprint, oldId, accessStr, owner;
+                string blueprint, invData, accessStr, own;
                 Vector2i slotReq;
-                BlueprintStash.Take(player.GetPlayerID(), out blueprint, out oldId, out slotReq, out accessStr, out owner);
+                BlueprintStash.Take(player.GetPlayerID(), out blueprint, out invData, out slotReq, out accessStr, out own);
 
                 if (!placed)
                 {
@@ -177,7 +177,7 @@ namespace WanderersShelter.Items
                     {
                         // The stash values just read go to GiveKit together with the kit, since
                         // this deploy has already made its one read.
-                        TentPacker.GiveKit(player, kitPrefab, blueprint, oldId, slotReq, accessStr, owner);
+                        TentPacker.GiveKit(player, kitPrefab, blueprint, invData, slotReq, accessStr, own);
                         Jotunn.Logger.LogInfo("[WS] Deploy denied: kit refunded.");
                     }
                     return;
@@ -207,23 +207,23 @@ namespace WanderersShelter.Items
                     TentAccess.RestoreOrDefaults(rec, accessStr);
                 }
 
-                // Blueprint restore runs before the ownership write.
-                int tl; int wbl; int wbx; int frl; int frx; int stl; int bdl; int dc; int bfl; int bfx; int cl; int cex; List<string> em;
+                // Blueprint restore runs before the owned-sets write.
+                int tentLevel; int wb; int stor; int bed; int forge; int wbext; int forgeext; int bf; int bfext; int cook; int cauldron; int caldext; List<string> kinds;
                 // TryParse fills twelve integers and a list from the blueprint string; an empty
                 // string or a failed parse skips the restore and leaves the shelter as placed, and
-                // on success Apply also receives oldId from the stash.
-                if (!string.IsNullOrEmpty(blueprint) && TentBlueprint.TryParse(blueprint, out tl, out wbl, out wbx, out frl, out frx, out stl, out bdl, out dc, out bfl, out bfx, out cl, out cex, out em))
+                // on success Apply also receives invData from the stash.
+                if (!string.IsNullOrEmpty(blueprint) && TentBlueprint.TryParse(blueprint, out tentLevel, out wb, out stor, out bed, out forge, out wbext, out forgeext, out bf, out bfext, out cook, out cauldron, out caldext, out kinds))
                 {
                     TentRegistry.Rebuild();
                     TentRecord brec;
                     if (TentRegistry.TryGet(player.GetPlayerID(), out brec) && brec != null)
                     {
-                        TentBlueprint.Apply(player, brec, tl, wbl, wbx, frl, frx, stl, bdl, dc, bfl, bfx, cl, cex, em, oldId);
+                        TentBlueprint.Apply(player, brec, tentLevel, wb, stor, bed, forge, wbext, forgeext, bf, bfext, cook, cauldron, caldext, kinds, invData);
                     }
                 }
 
-                // Ownership write goes last, once the shelter is rebuilt.
-                if (!string.IsNullOrEmpty(owner))
+                // The owned-sets write goes last, once the shelter is rebuilt.
+                if (!string.IsNullOrEmpty(own))
                 {
                     TentRegistry.Rebuild();
                     TentRecord rec2;
@@ -232,10 +232,10 @@ namespace WanderersShelter.Items
                         TentRoot root = TentRoot.FindFor(rec2);
                         ZNetView view2 = root != null ? root.GetComponent<ZNetView>() : null;
                         ZDO savedZdo = view2 != null ? view2.GetZDO() : null;
-                        // The owner string from the stash is stored on the root ZDO under ws_own;
+                        // The stashed owned sets are stored on the root ZDO under ws_own;
                         // if the record, root, view or ZDO is missing, the write is skipped
                         // without a message.
-                        if (savedZdo != null) savedZdo.Set(TentState.KeyOwn, owner);
+                        if (savedZdo != null) savedZdo.Set(TentState.KeyOwn, own);
                     }
                 }
             }

@@ -87,8 +87,8 @@ namespace WanderersShelter.Modules
                 return false;
             }
             Vector3 pos;
-            Quaternion hide;
-            if (!ModuleSystem.GetTentFrame(tent, out pos, out hide))
+            Quaternion rot;
+            if (!ModuleSystem.GetTentFrame(tent, out pos, out rot))
             {
                 Jotunn.Logger.LogWarning("[WS] Bed: custom tent root missing.");
                 ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_need_custom");
@@ -113,7 +113,7 @@ namespace WanderersShelter.Modules
             // Resources are taken before placing, and the refund below hands them back if
             // placement fails; for an owned tier null is passed instead of the cost.
             if (!ownedBed && !ModuleSystem.Consume(player, cost)) return false;
-            if (ModuleSystem.PlaceModule(player, tent, pos, hide, prefab, LocalOffset, LocalYaw, ModKind) == null)
+            if (ModuleSystem.PlaceModule(player, tent, pos, rot, prefab, LocalOffset, LocalYaw, ModKind) == null)
             {
                 ModuleSystem.Refund(player, ownedBed ? null : cost);
                 return false;
@@ -153,8 +153,8 @@ namespace WanderersShelter.Modules
             if (tent.BedLevel >= MaxTier)
             { ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_level_max"); return false; }
             Vector3 pos;
-            Quaternion hide;
-            if (!ModuleSystem.GetTentFrame(tent, out pos, out hide))
+            Quaternion rot;
+            if (!ModuleSystem.GetTentFrame(tent, out pos, out rot))
             { ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_need_custom"); return false; }
             Dictionary<string, int> cost = UpgradeCost(tent.BedLevel);
             // Ownership is checked for the target tier, so upgrading again to a tier bought
@@ -173,7 +173,7 @@ namespace WanderersShelter.Modules
             // Captured before placement so it refers to the existing bed rather than the one about
             // to be added.
             GameObject old = WorkbenchModule.FindModule(tent, ModKind);
-            if (ModuleSystem.PlaceModule(player, tent, pos, hide, prefab,
+            if (ModuleSystem.PlaceModule(player, tent, pos, rot, prefab,
                     OffsetFor(tent.BedLevel + 1), LocalYaw, ModKind) == null)
             { ModuleSystem.Refund(player, ownedNext ? null : cost); return false; }
             // The old bed is destroyed only after the new one is placed, so a failed placement

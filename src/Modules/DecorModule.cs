@@ -184,8 +184,8 @@ namespace WanderersShelter.Modules
             var cost = CostFor(key);
             // When this is true, the inventory check and the charge are both skipped, and a failed
             // placement passes null to Refund instead of the cost.
-            bool fromPlayer = TentOwned.IsDecor(rec, key); // already owned: no cost
-            if (!fromPlayer && !ModuleSystem.HasResources(player, cost))
+            bool owned = TentOwned.IsDecor(rec, key); // already owned: no cost
+            if (!owned && !ModuleSystem.HasResources(player, cost))
             {
                 ModuleSystem.Say(player, MessageHud.MessageType.Center,
                     "$msg_ws_mod_missing: " + ModuleSystem.MissingText(player, cost));
@@ -201,7 +201,7 @@ namespace WanderersShelter.Modules
                 return false;
             }
 
-            if (!fromPlayer && !ModuleSystem.Consume(player, cost)) return false;
+            if (!owned && !ModuleSystem.Consume(player, cost)) return false;
 
             // The slot index is the count before this piece is added, so the first rug uses slot 0
             // and the third uses slot 2.
@@ -210,7 +210,7 @@ namespace WanderersShelter.Modules
                 SlotForKind(key, slotIndex), YawForKind(key), "decor:" + key);
             if (go == null)
             {
-                ModuleSystem.Refund(player, fromPlayer ? null : cost);
+                ModuleSystem.Refund(player, owned ? null : cost);
                 return false;
             }
 

@@ -77,14 +77,13 @@ namespace WanderersShelter.Modules
         {
             // The prefab name comes from the next level, so built 0 looks up piece_workbench_ext1
             // and built 3 looks up piece_workbench_ext4.
-            string[] keys = new string[] { "piece_workbench_ext" + (built + 1) };
-            GameObject pack = ModuleSystem.FindVanillaPrefab(keys);
-            if (pack != null)
+            GameObject ext = ModuleSystem.FindVanillaPrefab("piece_workbench_ext" + (built + 1));
+            if (ext != null)
             {
-                Piece p = pack.GetComponent<Piece>();
+                Piece p = ext.GetComponent<Piece>();
                 if (p != null && p.m_resources != null && p.m_resources.Length > 0)
                 {
-                    Dictionary<string, int> fromPack = new Dictionary<string, int>();
+                    Dictionary<string, int> fromPrefab = new Dictionary<string, int>();
                     foreach (Piece.Requirement r in p.m_resources)
                     {
                         // Requirements with no item or a non-positive amount are skipped. Each
@@ -94,12 +93,12 @@ namespace WanderersShelter.Modules
                         string name = r.m_resItem.gameObject != null
                             ? r.m_resItem.gameObject.name
                             : r.m_resItem.name;
-                        if (!string.IsNullOrEmpty(name)) fromPack[name] = r.m_amount;
+                        if (!string.IsNullOrEmpty(name)) fromPrefab[name] = r.m_amount;
                     }
                     // An empty result falls through to the config fallback, which scales with the
                     // new level: built 2, with WbUpWood 5 and WbUpStone 3, costs 15 Wood and 9
                     // Stone.
-                    if (fromPack.Count > 0) return fromPack;
+                    if (fromPrefab.Count > 0) return fromPrefab;
                 }
             }
             int level = built + 1;
@@ -190,9 +189,9 @@ namespace WanderersShelter.Modules
             foreach (var go in rec.Pieces)
             {
                 if (go == null) continue;
-                var nv2 = go.GetComponent<ZNetView>();
-                if (nv2 == null || nv2.GetZDO() == null) continue;
-                if (nv2.GetZDO().GetString(TentState.KeyModKind, "") == kind) return go;
+                var nview = go.GetComponent<ZNetView>();
+                if (nview == null || nview.GetZDO() == null) continue;
+                if (nview.GetZDO().GetString(TentState.KeyModKind, "") == kind) return go;
             }
             return null;
         }

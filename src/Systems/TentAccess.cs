@@ -145,9 +145,9 @@ namespace WanderersShelter.Systems
                 return false;
             }
             TentRoot root = TentRoot.FindFor(rec);
-            string own; long pid; int lvl;
+            string rootId; long pid; int lvl;
             ZNetView rootView = root != null ? root.GetComponent<ZNetView>() : null;
-            if (!TentState.TryRead(rootView, out own, out pid, out lvl))
+            if (!TentState.TryRead(rootView, out rootId, out pid, out lvl))
             {
                 ModuleSystem.Say(req, MessageHud.MessageType.Center, "$msg_ws_pack_unsafe");
                 return false;

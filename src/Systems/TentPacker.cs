@@ -135,9 +135,9 @@ namespace WanderersShelter.Systems
             TentRoot tentRoot = TentRoot.FindFor(rec);
             Vector2i slot = tentRoot != null ? TentBlueprint.ReadSlot(tentRoot.GetComponent<ZNetView>()) : new Vector2i(-1, -1);
             data.Blueprint = bp; data.InvData = invData; data.Slot = slot; data.Acc = TentAccess.PackFlags(TentAccess.ReadAll(tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null));
-            ZNetView ownerView = tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null;
-            ZDO ownerZdo = ownerView != null ? ownerView.GetZDO() : null;
-            data.Own = ownerZdo != null ? ownerZdo.GetString(TentState.KeyOwn, "") : "";
+            ZNetView rootView = tentRoot != null ? tentRoot.GetComponent<ZNetView>() : null;
+            ZDO rootZdo = rootView != null ? rootView.GetZDO() : null;
+            data.Own = rootZdo != null ? rootZdo.GetString(TentState.KeyOwn, "") : "";
             // Pieces are removed through ZNetScene so the removal goes through the network layer;
             // destroyed counts each one.
             foreach (GameObject go in rec.Pieces)
@@ -210,10 +210,10 @@ namespace WanderersShelter.Systems
             foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
             {
                 if (view == null || view.gameObject == null) { continue; }
-                string tentId; long owner; int kind;
+                string tentId; long owner; int level;
                 // Any piece whose stored owner matches is collected, across every tent id of that
                 // player, with no distance limit.
-                if (TentState.TryRead(view, out tentId, out owner, out kind) && owner == playerId) { doomed.Add(view.gameObject); }
+                if (TentState.TryRead(view, out tentId, out owner, out level) && owner == playerId) { doomed.Add(view.gameObject); }
             }
             foreach (GameObject go in doomed) { ZNetScene.instance.Destroy(go); }
             TentRegistry.Clear(playerId);
@@ -234,8 +234,8 @@ namespace WanderersShelter.Systems
             var seenIds = new HashSet<string>();
             foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
             {
-                string tentId; long owner; int kind;
-                if (view == null || view.gameObject == null || !TentState.TryRead(view, out tentId, out owner, out kind)) { continue; }
+                string tentId; long owner; int level;
+                if (view == null || view.gameObject == null || !TentState.TryRead(view, out tentId, out owner, out level)) { continue; }
                 // Only the first piece seen per tent id is measured. A tent whose first-seen piece
                 // is 16 m away is skipped even if another of its pieces is closer.
                 if (string.IsNullOrEmpty(tentId) || !seenIds.Add(tentId)) { continue; }
@@ -257,8 +257,8 @@ namespace WanderersShelter.Systems
             int stamped = 0;
             foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
             {
-                string tentId; long owner; int kind;
-                if (view == null || view.gameObject == null || !TentState.TryRead(view, out tentId, out owner, out kind)) { continue; }
+                string tentId; long owner; int level;
+                if (view == null || view.gameObject == null || !TentState.TryRead(view, out tentId, out owner, out level)) { continue; }
                 if (tentId != bestId) { continue; }
                 ZDO zdo = view.GetZDO();
                 // The new owner is stored as a decimal string on every loaded piece carrying that

@@ -415,10 +415,10 @@ namespace WanderersShelter.Systems
                 {
                     // Claim searches by the player's position, not a stored tent;
                     // ownership is decided inside ClaimNearest.
-                    bool okC = TentPacker.ClaimNearest(requesterPlayer, out string outC);
-                    if (okC) Applied[key] = DateTime.UtcNow;
-                    Jotunn.Logger.LogInfo(string.Format("[WS] RPC claim: ok={0} tent req by {1} key={2}.", okC, requesterPlayer.GetPlayerID(), key));
-                    SendAck(sender, key, okC, okC ? outC : (outC ?? "$msg_ws_rpc_denied"), null);
+                    bool claimed = TentPacker.ClaimNearest(requesterPlayer, out string claimMsg);
+                    if (claimed) Applied[key] = DateTime.UtcNow;
+                    Jotunn.Logger.LogInfo(string.Format("[WS] RPC claim: ok={0} tent req by {1} key={2}.", claimed, requesterPlayer.GetPlayerID(), key));
+                    SendAck(sender, key, claimed, claimed ? claimMsg : (claimMsg ?? "$msg_ws_rpc_denied"), null);
                     return;
                 }
                 if (!TentRegistry.TryGetByTentId(tentId, out TentRecord rec) || rec == null)

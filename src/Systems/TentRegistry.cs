@@ -86,14 +86,14 @@ internal static class TentRegistry
 
         // VANISH probe: an owner whose live piece count dropped by >=3 since
         // the last scan is reported. Log-only diagnostics — never revert.
-        bool noPack = Player.m_localPlayer == null; // probe runs only with a local player
+        bool noLocalPlayer = Player.m_localPlayer == null; // probe runs only with a local player
         foreach (var kv in byOwner)
         {
             kv.Value.Pieces.RemoveAll(go => go == null);
             int count = kv.Value.Pieces.Count;
             // For example, 12 pieces at the last scan and 9 now is a drop of 3 and is logged
             // unless SuppressVanishUntil is still in the future; a drop of 2 is not logged.
-            if (!noPack && LastCounts.TryGetValue(kv.Key, out int last) && last - count >= 3 && DateTime.UtcNow > SuppressVanishUntil)
+            if (!noLocalPlayer && LastCounts.TryGetValue(kv.Key, out int last) && last - count >= 3 && DateTime.UtcNow > SuppressVanishUntil)
                 Jotunn.Logger.LogWarning($"[WS] VANISH: owner {kv.Key} pieces {last}->{count} with no pack (tent {kv.Value.TentId}).");
             LastCounts[kv.Key] = count;
         }
@@ -103,7 +103,7 @@ internal static class TentRegistry
         foreach (var kv in LastCounts)
         {
             if (byOwner.ContainsKey(kv.Key)) continue;
-            if (!noPack && kv.Value >= 3 && DateTime.UtcNow > SuppressVanishUntil)
+            if (!noLocalPlayer && kv.Value >= 3 && DateTime.UtcNow > SuppressVanishUntil)
                 Jotunn.Logger.LogWarning($"[WS] VANISH: owner {kv.Key} pieces {kv.Value}->0 with no pack.");
             gone.Add(kv.Key);
         }
