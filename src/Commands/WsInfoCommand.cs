@@ -57,7 +57,7 @@ namespace WanderersShelter.Commands
                 }
                 shelterInfo = "id=" + pid + " active=" + active + " pieces=" + live + details;
             }
-            Jotunn.Logger.LogInfo("WanderersShelter v0.1.2: " + shelterInfo + ".");
+            Jotunn.Logger.LogInfo("WanderersShelter v" + Plugin.PluginVersion + ": " + shelterInfo + ".");
         }
     }
 }

@@ -7,7 +7,6 @@
  * root ZDO key ws_mod_bed and TentOwned.
  */
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
 using WanderersShelter.Config;
 using WanderersShelter.Systems;

@@ -8,7 +8,6 @@
  * kinds have fixed spots, and the others cycle through eight slots.
  */
 using System.Collections.Generic;
-using BepInEx.Configuration;
 using UnityEngine;
 using WanderersShelter.Config;
 using WanderersShelter.Systems;

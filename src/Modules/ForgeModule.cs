@@ -7,7 +7,6 @@
  * in ForgeLevel and ForgeExt and copied to the root as ws_mod_forge and ws_mod_forgeext.
  */
 using System.Collections.Generic;
-using BepInEx.Configuration;
 using UnityEngine;
 using WanderersShelter.Config;
 using WanderersShelter.Systems;

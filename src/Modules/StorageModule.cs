@@ -101,8 +101,7 @@ namespace WanderersShelter.Modules
                 { "Wood", TentConfig.StorageWood.Value * (tier + 1) },
                 { "BronzeNails", TentConfig.StorageNails.Value * (tier + 1) },
             };
-            var cost = ModuleSystem.PrefabCost(target, fallback);
-            return cost;
+            return ModuleSystem.PrefabCost(target, fallback);
         }
 
         /// <summary>Upgrade the placed chest one tier in place. Contents
@@ -338,7 +337,6 @@ namespace WanderersShelter.Modules
             // Level 1 is set on the record and on the tent root, and tier 1 is marked owned.
             rec.StorageLevel = 1;
             ModuleSystem.WriteRootModule(rec, TentState.KeyModStorage, 1);
-            TentOwned.AddStorTier(rec, 1);
             TentOwned.AddStorTier(rec, 1);
             LogChestDims(placed, 1);
             Jotunn.Logger.LogInfo($"[WS] Storage built in tent {rec.TentId}.");

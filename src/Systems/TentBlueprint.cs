@@ -381,9 +381,9 @@ namespace WanderersShelter.Systems
             TentRoot tr = TentRoot.FindFor(rec);
             if (tr != null)
             {
-                ZNetView zz = tr.GetComponent<ZNetView>();
-                TentState.WriteModule(zz, TentState.KeyModDecor, rec.DecorCount);
-                WriteKinds(zz, rec.DecorKinds);
+                ZNetView rootView = tr.GetComponent<ZNetView>();
+                TentState.WriteModule(rootView, TentState.KeyModDecor, rec.DecorCount);
+                WriteKinds(rootView, rec.DecorKinds);
             }
             Jotunn.Logger.LogInfo("[WS] Blueprint applied: tent=" + rec.TentId
                 + " level=" + rec.TentLevel + " wb=" + rec.WorkbenchLevel

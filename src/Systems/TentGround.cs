@@ -47,13 +47,8 @@ namespace WanderersShelter.Systems
             tm.m_paintCleared = true;
             tm.m_paintRadius = 10f;
             tm.m_paintType = TerrainModifier.PaintType.Dirt;
-            // Looked up again on the same object, so this is the component configured above; it is
-            // asked to update the heightmaps right away.
-            TerrainModifier tm2 = go.GetComponent<TerrainModifier>();
-            if (tm2 != null)
-            {
-                tm2.PokeHeightmaps(true);
-            }
+            // The heightmaps are asked to update right away.
+            tm.PokeHeightmaps(true);
 
             return go;
         }

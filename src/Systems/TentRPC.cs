@@ -515,7 +515,7 @@ namespace WanderersShelter.Systems
                             {
                                 if (hasBed) TentPacker.ClearSpawnIfLocal(bedPos);
                                 ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_tent_packed");
-                                TentRegistry.SuppressVanishUntil = System.DateTime.UtcNow + System.TimeSpan.FromSeconds(30);
+                                TentRegistry.SuppressVanishUntil = DateTime.UtcNow + TimeSpan.FromSeconds(30);
                                 Jotunn.Logger.LogInfo("[WS] RPC pack ok: key=" + key + ", kit taken.");
                             }
                             else

@@ -42,7 +42,7 @@ internal static class TentRegistry
     /// <summary>
     /// Chwilowe wyciszenie detektora VANISH (do podanego czasu UTC).
     /// </summary>
-    internal static System.DateTime SuppressVanishUntil = System.DateTime.MinValue;
+    internal static DateTime SuppressVanishUntil = DateTime.MinValue;
 
     /// <summary>
     /// Live piece count per owner from the previous Rebuild, used by the VANISH probe as its

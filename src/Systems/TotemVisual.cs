@@ -27,7 +27,7 @@ namespace WanderersShelter.Systems
                 bool interactive = comp is Hoverable || comp is Interactable;
                 // Removal happens after the loop, from this list, which also supplies the count
                 // logged below.
-                if (ward | interactive) strip.Add(comp);
+                if (ward || interactive) strip.Add(comp);
             }
             Jotunn.Logger.LogInfo("[WS] Totem components: " + string.Join(", ", names.ToArray()));
             foreach (Component comp in strip)
