@@ -123,7 +123,7 @@ namespace WanderersShelter.Modules
             // without taking materials.
             bool owned = TentOwned.IsCauldron(rec);
             var cost = Cost();
-            // Owned-Pfad (nach Abriss): kostenlos reaktivieren.
+            // Owned path (after a removal): rebuilt free of charge.
             if (!owned && !ModuleSystem.HasResources(player, cost))
             {
                 ModuleSystem.Say(player, MessageHud.MessageType.Center,
@@ -153,8 +153,8 @@ namespace WanderersShelter.Modules
             ModuleSystem.WriteRootModule(rec, TentState.KeyModCauldron, 1);
             // Marks the cauldron as paid, so a rebuild after Remove takes the owned path.
             TentOwned.SetCauldron(rec);
-            // Owned-Ext-Restore: bereits gezahlte Pfannen-Erweiterungen
-            // werden mit dem Cauldron mitgebaut.
+            // Owned extension restore: cauldron extensions already paid for
+            // are rebuilt together with the cauldron.
             RestoreOwnedExt(player, rec, piece);
             Logger.LogInfo("[WS] Cauldron built in tent " + rec.TentId + ".");
             ModuleSystem.Say(player, MessageHud.MessageType.Center, "$msg_ws_mod_built");
@@ -196,7 +196,7 @@ namespace WanderersShelter.Modules
             // paid for before.
             bool ownedExt = TentOwned.IsCald(rec, rec.CaldExt);
             var cost = UpgradeCost(rec.CaldExt);
-            // Owned-Ext-Pfad (nach Abriss): kostenlos reaktivieren.
+            // Owned extension path (after a removal): rebuilt free of charge.
             if (!ownedExt && !ModuleSystem.HasResources(player, cost))
             {
                 ModuleSystem.Say(player, MessageHud.MessageType.Center,

@@ -81,7 +81,7 @@ namespace WanderersShelter.Modules
             // costs materials.
             bool owned = TentOwned.CookMax(rec) > rec.CookCount;
             var cost = Cost();
-            // Owned-Pfad (nach Abriss): kostenlos reaktivieren.
+            // Owned path (after a removal): rebuilt free of charge.
             if (!owned && !ModuleSystem.HasResources(player, cost))
             {
                 ModuleSystem.Say(player, MessageHud.MessageType.Center,
@@ -117,8 +117,8 @@ namespace WanderersShelter.Modules
             return true;
         }
 
-        // Management removal: kein Refund. TentOwned.SetCookMax bleibt
-        // bewusst stehen -> der Neubau ist kostenlos.
+        // Management removal: no refund. TentOwned.SetCookMax is left
+        // standing on purpose -> the rebuild is free.
         public static bool Remove(Player player)
         {
             TentRegistry.Rebuild();

@@ -28,10 +28,10 @@ internal static class TentRegistry
     /// </summary>
     private static readonly Dictionary<long, TentRecord> Records = new Dictionary<long, TentRecord>();
 
-    /// <summary>Minimalna przerwa między kolejnymi rozstawieniami namiotu.</summary>
+    /// <summary>Minimum gap between two deploys of a tent.</summary>
     public static readonly TimeSpan DeployCooldown = TimeSpan.FromSeconds(10);
 
-    /// <summary>Minimalna przerwa między naprawami terenu (tentId → czas Time.time).</summary>
+    /// <summary>Minimum gap between ground heals (tentId → Time.time).</summary>
     private const float HealMinInterval = 30f;
     /// <summary>
     /// Keyed by TentId and holding the Time.time of the last ground heal attempt, which
@@ -40,7 +40,7 @@ internal static class TentRegistry
     private static readonly Dictionary<string, float> LastHeal = new Dictionary<string, float>();
 
     /// <summary>
-    /// Chwilowe wyciszenie detektora VANISH (do podanego czasu UTC).
+    /// Silences the VANISH detector for a while (until the given UTC time).
     /// </summary>
     internal static DateTime SuppressVanishUntil = DateTime.MinValue;
 
@@ -51,9 +51,9 @@ internal static class TentRegistry
     private static readonly Dictionary<long, int> LastCounts = new Dictionary<long, int>();
 
     /// <summary>
-    /// Skan sceny: grupuje piece'e namiotów po ownerId i zastępuje nimi wpisy
-    /// rejestru (zachowując czas ostatniego rozstawienia), po czym odtwarza
-    /// poziomy modułów, układ rozszerzeń i wyrównany teren.
+    /// Scene scan: groups tent pieces by ownerId and replaces the registry
+    /// entries with them (keeping the last deploy time), then restores
+    /// module levels, the extension layout and the levelled ground.
     /// </summary>
     public static void Rebuild()
     {
